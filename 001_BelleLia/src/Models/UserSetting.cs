@@ -1,0 +1,8 @@
+namespace BelleLia.Models
+{
+    class UserSetting
+    {
+        public string Key { get; set; }
+        public string Val { get; set; }
+    }
+}
