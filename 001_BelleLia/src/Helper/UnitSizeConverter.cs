@@ -1,5 +1,5 @@
 using System;
-using BelleLia.Models.UserINFO;
+using static BelleLia.Models.UserINFO;
 
 namespace BelleLia.Helper
 {
