@@ -12,5 +12,13 @@ namespace BelleLia.Properties {
                 return defaultInstance;
             }
         }
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://cloudspace.renrario.com")]
+        public string CloudUrl {
+            get {
+                return ((string)(this["CloudUrl"]));
+            }
+        }
     }
 }

@@ -4,13 +4,8 @@ using System.Speech.Synthesis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using MileNor.DATABASE;
 using MileNor.DataAccess;
-using MileNor.DataAccess.DATABASE;
-using MileNor.DataAccess.Interfaces;
 using MileNor.Helper;
-using MileNor.Helper.Networking;
-using MileNor.Helper.RenraRioDriveExtensions;
 using MileNor.SyncEngin;
 using TextBlock = System.Windows.Controls.TextBlock;
 

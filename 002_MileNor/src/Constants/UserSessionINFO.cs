@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Media.Imaging;
-using MileNor.Models.UserINFO;
+using static BelleLia.Models.UserINFO;
 
 namespace MileNor.Constants
 {

@@ -193,7 +193,7 @@ namespace MileNor.DataAccess
                                                 if (!SystemWatcher.ISFolder(LocalPath))
                                                 {
 
-                                                    if (!SyncOperations.SyncOperationList.Any(l => l.FileSyncType == MileNor.SyncEngin.DAVSyncConstant.FileSyncType.Download && l.SyncOperationState == MileNor.SyncEngin.DAVSyncConstant.EnumSyncOperationState.Waiting && l.OperationTitle == LocalPath))
+                                                    if (!SyncOperations.SyncOperationList.Any(l => l.FileSyncType == MileNor.SyncEngin.DAVSyncConstant.FileSyncType.Download && l.SyncOperationState == MileNor.SyncEngin.DAVSyncConstant.SyncOperationState.Waitting && l.OperationTitle == LocalPath))
                                                     {
 
                                                         if (!System.IO.File.Exists(LocalPath))

@@ -2,7 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using MileNor.Models;
+using BelleLia.Models;
 
 namespace MileNor.DataAccess
 {

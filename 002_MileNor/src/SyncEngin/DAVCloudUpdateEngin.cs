@@ -178,7 +178,7 @@ namespace MileNor.SyncEngin
                                     SystemWatcher.BlockedAction.Add(LocalResource.LocalPath);
 
                                 }
-                                if (await webDavSession.UploadFileWithProgressAsync(this.LocalResource.VirtualCloudPath, stream, Helper.MimeTypeMap.GetMimeType(Path.GetExtension(this.LocalResource.LocalPath)), progress))
+                                if (await webDavSession.UploadFileWithProgressAsync(this.LocalResource.VirtualCloudPath, stream, BelleLia.Helper.MimeTypeMap.GetMimeType(Path.GetExtension(this.LocalResource.LocalPath)), progress))
                                 {
                                     this.SyncOperationState = DAVSyncConstant.SyncOperationState.Done;
                                     OnPropertyChanged("SyncOperationState");

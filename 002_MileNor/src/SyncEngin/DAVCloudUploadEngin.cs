@@ -1,7 +1,7 @@
 using DecaTec.WebDav;
-using DecaTec.WebDav.WebDavArguments;
 using MileNor.DB;
 using MileNor.DataAccess;
+using BelleLia.Helper;
 using MileNor.Helper;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using DecaTec.WebDav;
-using DecaTec.WebDav.Events;
-using DecaTec.WebDav.WebDavArtefacts;
 using System;
 using System.Net.Http;
 using System.Net.Security;

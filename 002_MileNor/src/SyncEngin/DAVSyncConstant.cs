@@ -17,7 +17,11 @@ namespace MileNor.SyncEngin
             [System.ComponentModel.Description("Pause")]
             Pause = 1,
             [System.ComponentModel.Description("Done")]
-            Done = 2
+            Done = 2,
+            [System.ComponentModel.Description("Waitting")]
+            Waitting = 3,
+            [System.ComponentModel.Description("Ready")]
+            Ready = 4
         }
         public enum SyncOnCompleteEvent
         {

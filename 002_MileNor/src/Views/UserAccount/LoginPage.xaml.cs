@@ -19,7 +19,7 @@ namespace MileNor.Views.UserAccount
             InitializeComponent();
             TXUserName.Text = DataAccess.UserSettings.GetSetting("UserName");
             // Prefills the login with the stored, encrypted password, decrypted for the box.
-            TXPassword.Password = Helper.CryptographyHelper.Decrypt(DataAccess.UserSettings.GetSetting("UserPassword"));
+            TXPassword.Password = BelleLia.Helper.CryptographyHelper.Decrypt(DataAccess.UserSettings.GetSetting("UserPassword"));
         }
 
         public static LoginPage SingleInstance
@@ -73,7 +73,7 @@ namespace MileNor.Views.UserAccount
                 // Saving credentials resets both roots, so the user has to choose them again in
                 // Settings.
                 DataAccess.UserSettings.SetSetting("UserName", TXUserName.Text.Trim());
-                DataAccess.UserSettings.SetSetting("UserPassword", Helper.CryptographyHelper.Encrypt(TXPassword.Password.Trim()));
+                DataAccess.UserSettings.SetSetting("UserPassword", BelleLia.Helper.CryptographyHelper.Encrypt(TXPassword.Password.Trim()));
                 DataAccess.UserSettings.SetSetting("VirtualDriveRoot", "");
                 DataAccess.UserSettings.SetSetting("OfflineFolderRoot", "");
 
