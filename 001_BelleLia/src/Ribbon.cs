@@ -79,7 +79,7 @@ namespace BelleLia
                 else
                 {
                     // The upload target folder is set on every call, before the window is shown.
-                    ViewNavigation.GetUploadDownloadWIN.WebDavResourcePath = "https://cloudspace.renrario.com/remote.php/webdav/OutLook Uploads";
+                    ViewNavigation.GetUploadDownloadWIN.WebDavResourcePath = Properties.Settings.Default.CloudUrl + "/remote.php/webdav/OutLook Uploads";
                     ViewNavigation.GetUploadDownloadWIN.Show();
                 }
             }
@@ -94,7 +94,7 @@ namespace BelleLia
             {
                 var UserName = us.GetSetting("UserName");
                 var UserPassword = us.GetSetting("UserPassword");
-                System.Diagnostics.Process.Start("https://cloudspace.renrario.com/apps/files");
+                System.Diagnostics.Process.Start(Properties.Settings.Default.CloudUrl + "/apps/files");
             }
             catch (Exception ex)
             {

@@ -176,19 +176,25 @@ namespace DecaTec.WebDav
         {
             private readonly Stream stream;
             private readonly IProgress<WebDavProgress> progress;
+            private readonly long start;
 
             public ProgressContent(Stream stream, IProgress<WebDavProgress> progress)
             {
                 this.stream = stream;
                 this.progress = progress;
+                start = stream.Position;
             }
 
-            protected override Task SerializeToStreamAsync(Stream target, TransportContext context) =>
-                Copy(stream, target, stream.Length, progress, CancellationToken.None);
+            /// <summary>Sent again from the start when the server asks for credentials first.</summary>
+            protected override Task SerializeToStreamAsync(Stream target, TransportContext context)
+            {
+                stream.Position = start;
+                return Copy(stream, target, stream.Length - start, progress, CancellationToken.None);
+            }
 
             protected override bool TryComputeLength(out long length)
             {
-                length = stream.Length;
+                length = stream.Length - start;
                 return true;
             }
         }

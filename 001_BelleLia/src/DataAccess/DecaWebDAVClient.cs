@@ -29,7 +29,7 @@ namespace BelleLia.DataAccess
             var clientHandler = new HttpClientHandler { Credentials = networkCredentials };
             // An infinite timeout means a stalled listing or transfer waits until the connection
             // itself fails.
-            _dav = new WebDavSession("https://storage.example", clientHandler, false)
+            _dav = new WebDavSession(Properties.Settings.Default.CloudUrl, clientHandler, false)
             {
                 Timeout = System.Threading.Timeout.InfiniteTimeSpan,
             };

@@ -62,7 +62,7 @@ namespace BelleLia.DataAccess
             string XMLresponse = string.Empty;
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("https://storage.example/status.php");
+                var request = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.CloudUrl + "/status.php");
                 request.Credentials = GetNetworkCredential();
                 request.Headers.Add("Pragma", "no-cache");
                 request.Method = "GET";
@@ -145,7 +145,7 @@ namespace BelleLia.DataAccess
             string XMLresponse = string.Empty;
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create($"https://storage.example/ocs/v1.php/cloud/users/{UserSessionINFO.UserName}");
+                var request = (HttpWebRequest)WebRequest.Create($"{Properties.Settings.Default.CloudUrl}/ocs/v1.php/cloud/users/{UserSessionINFO.UserName}");
                 request.Credentials = GetNetworkCredential();
                 request.Method = "GET";
                 request.Headers.Add("OCS-APIRequest", "true");
@@ -222,7 +222,7 @@ namespace BelleLia.DataAccess
             {
                 var bitmap = new BitmapImage();
                 // A null size produces an empty segment in the URL path.
-                var url = $"https://storage.example/avatar/{UserSessionINFO.UserName}/{size.ToString()}?v=1";
+                var url = $"{Properties.Settings.Default.CloudUrl}/avatar/{UserSessionINFO.UserName}/{size.ToString()}?v=1";
                 bitmap.BeginInit();
                 bitmap.UriSource = new Uri(url, UriKind.Absolute);
                 bitmap.EndInit();
@@ -247,7 +247,7 @@ namespace BelleLia.DataAccess
             string XMLresponse = string.Empty;
             try
             {
-                var request = new Se.Url.UrlBuilder("https://storage.example/ocs/v2.php/apps/files_sharing/api/v1/shares");
+                var request = new Se.Url.UrlBuilder(Properties.Settings.Default.CloudUrl + "/ocs/v2.php/apps/files_sharing/api/v1/shares");
                 request.SetQueryParam("shareType", ((int)ShareType).ToString());
                 request.SetQueryParam("path", ResourceBaseUriByName);
                 // Blank or whitespace-only values for shareWith and password are left out of the

@@ -74,7 +74,7 @@ namespace BelleLia.Helper
                 {
                     string commentsHrefString = additionalProperty[key];
                     // A relative comments link is resolved against the storage host root.
-                    resource.CommentsHref = string.IsNullOrEmpty(commentsHrefString) ? null : UriHelper.CombineUri(new Uri("https://storage.example"), new Uri(commentsHrefString, UriKind.Relative));
+                    resource.CommentsHref = string.IsNullOrEmpty(commentsHrefString) ? null : UriHelper.CombineUri(new Uri(Properties.Settings.Default.CloudUrl), new Uri(commentsHrefString, UriKind.Relative));
                 }
 
                 ////Comments unread

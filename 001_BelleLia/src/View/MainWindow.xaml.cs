@@ -104,7 +104,7 @@ namespace BelleLia.View
             try
             {
                 ViewNavigation.MainWindowNavigate(mpnus);
-                mpnus.LoadResources("https://cloudspace.renrario.com/remote.php/webdav", "Root");
+                mpnus.LoadResources(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", "Root");
             }
             catch (Exception ex)
             {

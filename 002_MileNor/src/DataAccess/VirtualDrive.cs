@@ -18,7 +18,7 @@ namespace MileNor.DataAccess
                 cmd.StartInfo.FileName = "net.exe";
                 cmd.StartInfo.UseShellExecute = false;
                 cmd.StartInfo.RedirectStandardOutput = true;
-                cmd.StartInfo.Arguments = @"use " + QuoteArgument(Drive + @":") + @" " + QuoteArgument(@"https://cloudspace.example/remote.php/dav/files/" + MileNor.Constants.UserSessionINFO.UserName + @"/") + @" /user:" + QuoteArgument(MileNor.Constants.UserSessionINFO.UserName) + @" " + QuoteArgument(MileNor.Constants.UserSessionINFO.UserPassWord) + @" /persistent:Yes";
+                cmd.StartInfo.Arguments = @"use " + QuoteArgument(Drive + @":") + @" " + QuoteArgument(Properties.Settings.Default.CloudUrl + @"/remote.php/dav/files/" + MileNor.Constants.UserSessionINFO.UserName + @"/") + @" /user:" + QuoteArgument(MileNor.Constants.UserSessionINFO.UserName) + @" " + QuoteArgument(MileNor.Constants.UserSessionINFO.UserPassWord) + @" /persistent:Yes";
 
 
                 cmd.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;

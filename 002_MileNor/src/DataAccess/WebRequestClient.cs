@@ -78,7 +78,7 @@ namespace MileNor.DataAccess
             string responseData = string.Empty;
              try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri("https://cloud.example/status.php"));
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(Properties.Settings.Default.CloudUrl + "/status.php"));
                 request.Credentials = GetNetworkCredential();
                 // Asks proxies and caches not to serve a stored status, so each retry reaches the
                 // server.
@@ -199,7 +199,7 @@ namespace MileNor.DataAccess
 
               
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri("https://cloud.example/ocs/v1.php/cloud/users/" + UserSessionINFO.UserName));
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(Properties.Settings.Default.CloudUrl + "/ocs/v1.php/cloud/users/" + UserSessionINFO.UserName));
                 request.Credentials = GetNetworkCredential();
                 request.Method = "GET";
                 // The OCS API expects this header on API calls; the reply is parsed as XML into
@@ -711,7 +711,7 @@ namespace MileNor.DataAccess
             try
             {
                 var image = new BitmapImage();
-                string url = $"https://cloud.example/avatar/{UserSessionINFO.UserName}/{size}?v=1";
+                string url = $"{Properties.Settings.Default.CloudUrl}/avatar/{UserSessionINFO.UserName}/{size}?v=1";
 
                 image.BeginInit();
                 image.UriSource = new Uri(url, UriKind.Absolute);

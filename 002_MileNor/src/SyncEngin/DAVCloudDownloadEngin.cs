@@ -142,7 +142,7 @@ namespace MileNor.SyncEngin
                     // the end of StartOperation.
                     FileOpearationBlockEngin.BlockUpload(FullPath.MapToLocal());
                     // Session which will be reused for all actions 
-                    using (WebDavSession webDavSession = new WebDavSession(new Uri("https://cloudspace.renrario.com/remote.php/webdav"), handler, false))
+                    using (WebDavSession webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), handler, false))
                     {
                         webDavSession.Timeout = Timeout.InfiniteTimeSpan;
                         webDavSession.DefaultRequestHeaders.Add("Authorization", Credentials.GetHeaderAuthorization());

@@ -151,7 +151,7 @@ namespace MileNor.SyncEngin
                     Credentials = Credentials.GetNetworkCredential()
                 };
                 // Session which will be reused for all actions 
-                using (WebDavSession webDavSession = new WebDavSession(new Uri("https://cloudspace.renrario.com/remote.php/webdav"), handler, false))
+                using (WebDavSession webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), handler, false))
                 {
                     // The timeout is infinite so large uploads are not cut off; a stalled
                     // connection then waits until the operation is killed.

@@ -153,7 +153,7 @@ namespace MileNor.SyncEngin
         { try { 
             var httpClientHandler = new HttpClientHandler() { Credentials = Credentials.GetNetworkCredential() }; 
                 
-           using (var webDavSession = new WebDavSession(new Uri("https://cloud.example/remote.php/webdav"), httpClientHandler, false))
+           using (var webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), httpClientHandler, false))
             {
 
 

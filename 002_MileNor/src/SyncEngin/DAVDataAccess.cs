@@ -25,7 +25,7 @@ namespace MileNor.SyncEngin
             };
             // This base URI ends with a slash; the upload and download engines build theirs
             // without one.
-            _dav = new WebDavSession(new Uri("https://cloudspace.renrario.com/remote.php/webdav/"), handler, false);
+            _dav = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav/"), handler, false);
             _dav.Timeout = Timeout.InfiniteTimeSpan;
         }
 

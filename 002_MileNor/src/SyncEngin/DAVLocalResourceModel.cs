@@ -59,7 +59,7 @@ namespace MileNor.SyncEngin
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(SyncPaths.OfflineFolderRoot);
-            sb.Append(CloudPath.Replace("https://cloudspace.renrario.com/remote.php/webdav", "").Replace(@"/", @"\"));
+            sb.Append(CloudPath.Replace(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", "").Replace(@"/", @"\"));
             return sb.ToString();
         }
         /// <summary>
@@ -69,7 +69,7 @@ namespace MileNor.SyncEngin
         public static String MapToCloud(this String LocalPath)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append("https://cloudspace.renrario.com/remote.php/webdav");
+            sb.Append(Properties.Settings.Default.CloudUrl + "/remote.php/webdav");
             sb.Append(LocalPath.Replace(SyncPaths.OfflineFolderRoot, "").Replace(@"\", @"/"));
             return sb.ToString();
         }

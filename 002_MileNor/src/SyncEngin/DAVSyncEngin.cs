@@ -32,8 +32,9 @@ namespace MileNor.SyncEngin
         /// Download data form root dir
         /// </summary>
         /// <returns></returns>
-        public static async Task DownLoadCloud(String ResourcePathUri = "https://cloudspace.example/remote.php/webdav")
+        public static async Task DownLoadCloud(String ResourcePathUri = null)
         {
+            ResourcePathUri = ResourcePathUri ?? Properties.Settings.Default.CloudUrl + "/remote.php/webdav";
             try
             {
                 // check offline root path

@@ -38,8 +38,9 @@ namespace BelleLia.View.Navigation
         /// async void: callers do not await it, so code after a call runs before the listing
         /// arrives; exceptions are caught and logged here rather than reaching the caller.
         /// </summary>
-        public async void LoadResources(string path = "https://cloudspace.example/remote.php/webdav" , string PathDisplayName="Root")
+        public async void LoadResources(string path = null , string PathDisplayName="Root")
         {
+            path = path ?? Properties.Settings.Default.CloudUrl + "/remote.php/webdav";
             try
             {
                 // The upload window's target path is set before the request, so it follows the
@@ -191,7 +192,7 @@ namespace BelleLia.View.Navigation
                     // With an empty breadcrumb the folder is created under the fixed root URL.
                     if (Npath.Count == 0)
                     {
-                        if (await DavClient.CreateDirectory("https://cloudspace.example/remote.php/webdav" + "/"+ FDialog.FolderName))
+                        if (await DavClient.CreateDirectory(Properties.Settings.Default.CloudUrl + "/remote.php/webdav" + "/"+ FDialog.FolderName))
                         {
                             // The "Root" name resets the breadcrumb to this path as its only
                             // entry.

@@ -72,7 +72,7 @@ namespace BelleLia.View.Shares
                 {
                     // Converts the full WebDAV URI into a path relative to the storage root by
                     // removing the base address and its trailing slash.
-                    var ResourceByName = ResourceBaseUriByName.Replace("https://cloudspace.renrario.com/remote.php/webdav/", "");
+                    var ResourceByName = ResourceBaseUriByName.Replace(Properties.Settings.Default.CloudUrl + "/remote.php/webdav/", "");
                     // Unboxing a null SelectedValue throws NullReferenceException, so sharing with
                     // no type chosen only writes to the log.
                     Constants.OcsShareType shareType = (Constants.OcsShareType)COMShareType.SelectedValue;

@@ -49,7 +49,7 @@ namespace BelleLia.View.UploadDownLoad
                 BTNRetryDownload.Visibility = Visibility.Hidden;
                 DownloadProgressView.Value = 0;
                 HttpMessageHandler httpMessageHandler = new HttpClientHandler { Credentials = Credentials.GetNetworkCredential() };
-                using (WebDavSession webDavSession = new WebDavSession("https://storage.example/remote.php/webdav", httpMessageHandler, false))
+                using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, false))
                 {
                     try
                     {

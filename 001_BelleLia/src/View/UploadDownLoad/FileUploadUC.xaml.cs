@@ -73,7 +73,7 @@ namespace BelleLia.View.UploadDownLoad
                 UploadProgressView.Value = 0;
                 if (!await dc.Exists(WebDavResourceBasePath)) { await dc.CreateDirectory(WebDavResourceBasePath); }
                 HttpMessageHandler httpMessageHandler = new HttpClientHandler { Credentials = Credentials.GetNetworkCredential() };
-                using (WebDavSession webDavSession = new WebDavSession("https://storage.example/remote.php/webdav", httpMessageHandler, false))
+                using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, false))
                 {
                     try
                     {
@@ -204,7 +204,7 @@ namespace BelleLia.View.UploadDownLoad
                 {
                     // Strips the WebDAV endpoint prefix so the share API receives a path relative
                     // to the user's root.
-                    var Path_ = (this.WebDavResourceBasePath + "/" + this.FileName).Replace("https://storage.example/remote.php/webdav/", "");
+                    var Path_ = (this.WebDavResourceBasePath + "/" + this.FileName).Replace(Properties.Settings.Default.CloudUrl + "/remote.php/webdav/", "");
                     // Copies the permission and password into fields so the worker below reads
                     // them without touching controls.
                     this.Dispatcher.Invoke(() =>

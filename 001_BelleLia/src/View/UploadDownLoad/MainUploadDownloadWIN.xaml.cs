@@ -45,7 +45,7 @@ namespace BelleLia.View.UploadDownLoad
         /// plus a slash, so the two must stay in step.
         /// </summary>
         public string WebDavResourcePath { get; set; } =
-            "https://cloudspace.renrario.com/remote.php/webdav";
+            Properties.Settings.Default.CloudUrl + "/remote.php/webdav";
         /// <summary>
         /// Opens as a 400-pixel-wide strip pinned to the top-left corner, full height of the
         /// primary screen's working area (taskbar excluded), kept above other windows.
