@@ -113,8 +113,9 @@ app.Map("/remote.php/webdav/{**path}", async (HttpContext c, string path) =>
             if (!isFile && !isDir) return Results.NotFound();
             var items = new List<string> { full };
             if (isDir && c.Request.Headers["Depth"] != "0") items.AddRange(Directory.EnumerateFileSystemEntries(full));
+            long available = QuotaTotal - Used(UserRoot(user));
             var multistatus = new XElement(d + "multistatus", new XAttribute(XNamespace.Xmlns + "d", d), new XAttribute(XNamespace.Xmlns + "oc", oc),
-                items.Select(i => Describe(user, i)));
+                items.Select(i => Describe(user, i, available)));
             return Results.Text(multistatus.ToString(), "application/xml", Encoding.UTF8, 207);
         case "PROPPATCH":
             if (!isFile && !isDir) return Results.NotFound();
@@ -173,20 +174,21 @@ string Href(string user, string full)
     return "/remote.php/webdav/" + escaped + (Directory.Exists(full) && escaped != "" ? "/" : "");
 }
 
-XElement Describe(string user, string full)
+XElement Describe(string user, string full, long available)
 {
     bool dir = Directory.Exists(full);
     string id = FileId(full);
     long size = dir ? Used(full) : new FileInfo(full).Length;
+    DateTime modified = dir ? Directory.GetLastWriteTimeUtc(full) : File.GetLastWriteTimeUtc(full);
     var prop = new XElement(d + "prop",
-        new XElement(d + "getlastmodified", (dir ? Directory.GetLastWriteTimeUtc(full) : File.GetLastWriteTimeUtc(full)).ToString("R")),
-        new XElement(d + "getetag", $"\"{id}{(dir ? Directory.GetLastWriteTimeUtc(full) : File.GetLastWriteTimeUtc(full)).Ticks:x}\""),
+        new XElement(d + "getlastmodified", modified.ToString("R")),
+        new XElement(d + "getetag", $"\"{id}{modified.Ticks:x}\""),
         new XElement(d + "resourcetype", dir ? new XElement(d + "collection") : null),
         new XElement(oc + "fileid", id), new XElement(oc + "id", id + "ocrenrario"), new XElement(oc + "size", size),
         new XElement(oc + "owner-id", user), new XElement(oc + "owner-display-name", user));
     if (dir)
     {
-        prop.Add(new XElement(d + "quota-used-bytes", size), new XElement(d + "quota-available-bytes", QuotaTotal - Used(UserRoot(user))));
+        prop.Add(new XElement(d + "quota-used-bytes", size), new XElement(d + "quota-available-bytes", available));
     }
     else
     {
