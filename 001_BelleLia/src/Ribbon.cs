@@ -32,6 +32,10 @@ namespace BelleLia
         /// </summary>
         public void SwitchUser(IRibbonControl control)
         {
+            // As the main window's own Switch user button: the signed-in user's window closes
+            // and a fresh one replaces it.
+            ViewNavigation.GetMainWindow.Close();
+            ViewNavigation.GetMainWindow = new MainWindow();
             us.SetSetting("UserName", "");
             us.SetSetting("UserPassword", "");
             UserSessionINFO.UserINFO = null;
@@ -81,6 +85,7 @@ namespace BelleLia
                     // The upload target folder is set on every call, before the window is shown.
                     ViewNavigation.GetUploadDownloadWIN.WebDavResourcePath = Properties.Settings.Default.CloudUrl + "/remote.php/webdav/OutLook Uploads";
                     ViewNavigation.GetUploadDownloadWIN.Show();
+                    ViewNavigation.GetUploadDownloadWIN.InitialUpload();
                 }
             }
             catch (Exception ex)
@@ -129,7 +134,14 @@ namespace BelleLia
 
         public void GoChat(IRibbonControl control)
         {
-            System.Diagnostics.Process.Start(@"A:\SampleStore\SampleProduction\WP Cloud Apps - Jane Doe\BelleLia\WPVideoConference\bin\Debug\WPVideoConference.exe", "john smith");
+            try
+            {
+                View.Chat.MainChat.SingleInstance.Show();
+            }
+            catch (Exception ex)
+            {
+                WebExceptionHandel.AddToLogFile(ex, "Ribbon / GoChat() func ");
+            }
         }
 
         /// <summary>

@@ -70,10 +70,10 @@ namespace DecaTec.WebDav
             {
                 response.EnsureSuccessStatusCode();
                 var document = XDocument.Parse(await response.Content.ReadAsStringAsync());
-                string self = uri.AbsolutePath.TrimEnd('/');
+                string self = Uri.UnescapeDataString(uri.AbsolutePath).TrimEnd('/');
                 return document.Root.Elements(Dav + "response")
                     .Select(r => ToItem(uri, r))
-                    .Where(item => item.Uri.AbsolutePath.TrimEnd('/') != self)
+                    .Where(item => Uri.UnescapeDataString(item.Uri.AbsolutePath).TrimEnd('/') != self)
                     .ToList();
             }
         }

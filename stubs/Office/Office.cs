@@ -38,6 +38,11 @@ namespace Microsoft.Office.Interop.Outlook
         olMailItem = 0,
     }
 
+    public enum OlSaveAsType
+    {
+        olMSG = 3,
+    }
+
     public enum OlImportance
     {
         olImportanceLow = 0,
@@ -60,6 +65,12 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Outlook would open the message window; the stand-in has none.</summary>
         public void Display(object Modal = null)
         {
+        }
+
+        /// <summary>Outlook writes the message in the given format; the stand-in writes its subject and body.</summary>
+        public void SaveAs(string Path, object Type = null)
+        {
+            System.IO.File.WriteAllText(Path, Subject + Environment.NewLine + Body);
         }
     }
 

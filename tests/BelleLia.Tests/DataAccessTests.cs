@@ -67,7 +67,8 @@ namespace BelleLia.Tests
         public void FolderOperationsFavoriteAndListing()
         {
             var dav = new DecaWebDAVClient();
-            string box = cloud.WebDav + "/Box";
+            const string name = "Photos (2020)";
+            string box = cloud.WebDav + "/" + name;
             Assert.True(dav.CreateDirectory(box).Result);
             Assert.True(dav.Exists(box).Result);
             Assert.True(dav.Copy(box, box + "2").Result);
@@ -75,12 +76,12 @@ namespace BelleLia.Tests
             Assert.False(dav.Exists(box + "2").Result);
             Assert.True(dav.Delete(box + "3").Result);
             Assert.False(dav.Exists(box + "3").Result);
-            File.WriteAllText(Path.Combine(cloud.Folder, CloudServerFixture.UserName, "Box", "note.txt"), "hello");
+            File.WriteAllText(Path.Combine(cloud.Folder, CloudServerFixture.UserName, name, "note.txt"), "hello");
 
-            Assert.True(dav.ToggleFavorite(cloud.WebDav, "Box").Result);
+            Assert.True(dav.ToggleFavorite(cloud.WebDav, name).Result);
 
             // GetResourcesList names a WPF message box, so the listing is read as it reads it.
-            var folder = List(cloud.WebDav).Single(i => i.Name == "Box");
+            var folder = List(cloud.WebDav).Single(i => i.Name == name);
             Assert.True(folder.IsFolder);
             Assert.True(folder.IsFavorite);
             Assert.Equal(5, folder.Size);

@@ -27,6 +27,8 @@ namespace BelleLia.View
         public MainWindow()
         {
             InitializeComponent();
+            // The window this one replaces takes its tray icon away.
+            SingleInstance_?.notify.Dispose();
             ViewNavigation.GetMainWindow = this;
             notify.DoubleClick += new EventHandler(this.Notify_Click);
             notify.Icon = System.Drawing.Icon.FromHandle(Properties.Resources.RenraRioIcon.GetHicon());
@@ -61,8 +63,16 @@ namespace BelleLia.View
                 this.DragMove();
         }
 
-        private void LoadedAsync(object sender, RoutedEventArgs e)
+        private async void LoadedAsync(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                UserProfileImage.Source = await WebRequestClient.GetUserImageAsync(100);
+            }
+            catch (Exception ex)
+            {
+                WebExceptionHandel.AddToLogFile(ex, "MainWindow LoadedAsync() event ");
+            }
         }
 
         /// <summary>

@@ -32,6 +32,8 @@ namespace BelleLia.View.Chat
         public MainChat()
         {
             InitializeComponent();
+            // A closed window cannot be shown again, so the next read makes a new one.
+            Closed += (sender, e) => SingleInstance_ = null;
 
             // Loads the video-chat page as soon as the window is built.
             WEBBrowser.Navigate("https://appr.tc/");

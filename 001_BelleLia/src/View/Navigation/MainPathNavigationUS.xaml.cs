@@ -194,9 +194,9 @@ namespace BelleLia.View.Navigation
                     {
                         if (await DavClient.CreateDirectory(Properties.Settings.Default.CloudUrl + "/remote.php/webdav" + "/"+ FDialog.FolderName))
                         {
-                            // The "Root" name resets the breadcrumb to this path as its only
-                            // entry.
-                            LoadResources(Npath.OrderBy(x => x.FullPath).ToList().Last().FullPath + "/" + FDialog.FolderName, "Root");
+                            // The root is reloaded; the "Root" name resets the breadcrumb to it
+                            // as its only entry.
+                            LoadResources(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", "Root");
                         }
                     }
                     else if(await DavClient.CreateDirectory(Npath.OrderBy(x => x.FullPath).ToList().Last().FullPath+ "/" +FDialog.FolderName))

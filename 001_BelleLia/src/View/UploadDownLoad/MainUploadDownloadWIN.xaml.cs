@@ -93,14 +93,9 @@ namespace BelleLia.View.UploadDownLoad
                 {
                     foreach (var FileEndPath in openFileDialog.FileNames)
                     {
-                    
-                        // Size is read once, when the file is added, and shown in megabytes to two
-                        // decimals. FileInfo.Length throws if the file vanished after selection;
-                        // that throw lands in the catch and skips the remaining files.
-                        string FileSize = Math.Round(UnitSizeConverter.ConvertBytesToMegabytes((new System.IO.FileInfo(FileEndPath)).Length),2) + " MB" ;
-                        FileUploadUC fileUploadUC = new FileUploadUC(WebDavResourcePath, FileEndPath, CurrentMailItem);
-                        fileUploadUC.TXFileSize.Content = FileSize;
-                        UploadDownloadListView.Items.Add(fileUploadUC);
+                        // FileInfo.Length throws if the file vanished after selection; that throw
+                        // lands in the catch and skips the remaining files.
+                        AddFileUpload(FileEndPath);
                     }
                 }
 
@@ -111,9 +106,39 @@ namespace BelleLia.View.UploadDownLoad
                 WebExceptionHandel.AddToLogFile(ex, "BTNBrowseToUpload_Click() event ");
             }
         }
+        /// <summary>
+        /// The open mail, if any, is saved as a .msg file in a temporary folder and queued as the
+        /// browse button queues a file.
+        /// </summary>
         public void InitialUpload()
         {
-           
+            try
+            {
+                if (CurrentMailItem != null)
+                {
+                    string FolderPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                    Directory.CreateDirectory(FolderPath);
+                    string MailName = string.Join("_", (CurrentMailItem.Subject ?? "").Split(Path.GetInvalidFileNameChars())).Trim();
+                    string FileEndPath = Path.Combine(FolderPath, (MailName == "" ? "Mail" : MailName) + ".msg");
+                    CurrentMailItem.SaveAs(FileEndPath, Microsoft.Office.Interop.Outlook.OlSaveAsType.olMSG);
+                    AddFileUpload(FileEndPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                WebExceptionHandel.AddToLogFile(ex, "InitialUpload() func ");
+            }
+        }
+
+        /// <summary>
+        /// Size is read once, when the file is added, and shown in megabytes to two decimals.
+        /// </summary>
+        private void AddFileUpload(string FileEndPath)
+        {
+            string FileSize = Math.Round(UnitSizeConverter.ConvertBytesToMegabytes((new System.IO.FileInfo(FileEndPath)).Length),2) + " MB" ;
+            FileUploadUC fileUploadUC = new FileUploadUC(WebDavResourcePath, FileEndPath, CurrentMailItem);
+            fileUploadUC.TXFileSize.Content = FileSize;
+            UploadDownloadListView.Items.Add(fileUploadUC);
         }
         private void BTNGoMainWIN_Click(object sender, RoutedEventArgs e)
         {
