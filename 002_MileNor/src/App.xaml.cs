@@ -52,6 +52,7 @@ namespace MileNor
 
                     AddContextMenu();
                     AddToStartUP();
+                    CreateShortCut();
                     // The tray icon must exist before the main window is shown, because hiding the
                     // window relies on the tray to bring it back.
                     CreateNotify();

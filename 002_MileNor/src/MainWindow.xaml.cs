@@ -138,7 +138,7 @@ namespace MileNor
 
         private async void BTNGoOnlineCloud_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("https://cloudspace.renrario.example");
+            System.Diagnostics.Process.Start(Properties.Settings.Default.CloudUrl);
 
         }
 

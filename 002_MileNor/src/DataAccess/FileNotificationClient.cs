@@ -325,7 +325,7 @@ namespace MileNor.DataAccess
         {
             try
             {
-                string root = UserSettings.GetSetting("LocalPath").Trim();
+                string root = UserSettings.GetSetting("OfflineFolderRoot").Trim();
                 if (root == "")
                 {
                     return true;

@@ -24,6 +24,10 @@ namespace MileNor.DataAccess
                 cmd.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                 cmd.StartInfo.CreateNoWindow = true;
                 cmd.Start();
+                // The caller looks for the drive next, so the mapping has to have finished.
+                cmd.StandardOutput.ReadToEnd();
+                cmd.WaitForExit();
+                bool Mapped = cmd.ExitCode == 0;
 
                 System.Threading.Tasks.Task.Run(() =>
                 {
@@ -39,7 +43,7 @@ namespace MileNor.DataAccess
                     }
 
                 });
-                return true;
+                return Mapped;
             }
             catch (Exception)
             {
@@ -96,6 +100,9 @@ namespace MileNor.DataAccess
                     cmd.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                     cmd.StartInfo.CreateNoWindow = true;
                     cmd.Start();
+                    // Each removal ends before the next step, so none undoes a later mapping.
+                    cmd.StandardOutput.ReadToEnd();
+                    cmd.WaitForExit();
                 }
 
             }

@@ -24,16 +24,30 @@ namespace MileNor.SyncEngin
         /// </summary>
         public static List<string> BlockedAction = new List<string>();
 
+        /// <summary>
+        /// A running watcher is replaced: every handler is unhooked before it is disposed. Then a
+        /// new watcher is built, or, for a non-upload direction, it is left null.
+        /// </summary>
         public static Boolean StartWatch()
         {
             try
             {
+                if (watcher != null)
+                {
+                    watcher.EnableRaisingEvents = false;
+                    watcher.Deleted -= OnDeleted;
+                    watcher.Changed -= OnChanged;
+                    watcher.Created -= OnCreated;
+                    watcher.Renamed -= OnRenamed;
+                    watcher.Dispose();
+                    watcher = null;
+                }
                 string Dir = UserSettings.GetSetting("SyncDirection").Trim();
                 // An empty SyncDirection setting is read as 1. Any other non-numeric value throws
                 // here, and StartWatch returns false.
                 DAVSyncConstant.SyncDirection SyncDir = (DAVSyncConstant.SyncDirection)(int.Parse(Dir == "" ? "1" : Dir));
-                // Only Merge and Upload watch local changes. Any other direction only stops
-                // raising events on a watcher that already exists.
+                // Only Merge and Upload watch local changes. Any other direction leaves no
+                // watcher, the running one having been disposed above.
                 if (SyncDir == DAVSyncConstant.SyncDirection.Merge || SyncDir == DAVSyncConstant.SyncDirection.Upload)
                 {
                     watcher = new FileSystemWatcher();
@@ -62,11 +76,6 @@ namespace MileNor.SyncEngin
                     watcher.Changed += OnChanged;
                     watcher.Renamed += OnRenamed;
 
-                }
-                else
-                {
-                    if (watcher != null)
-                        watcher.EnableRaisingEvents = false;
                 }
 
                 return true;
@@ -102,22 +111,12 @@ namespace MileNor.SyncEngin
             }
         }
         /// <summary>
-        /// Unhooks every handler before disposing. StartWatch then builds a new watcher, or, for a
-        /// non-upload direction, leaves it null.
+        /// StartWatch replaces the running watcher, if any.
         /// </summary>
         public static void RestartWatcher()
         {
             try
             {
-                // Throws NullReferenceException if no watcher was ever created. The catch below
-                // only logs it.
-                watcher.EnableRaisingEvents = false;
-                watcher.Deleted -= OnDeleted;
-                watcher.Changed -= OnChanged;
-                watcher.Created -= OnCreated;
-                watcher.Renamed -= OnRenamed;
-                watcher.Dispose();
-                watcher = null;
                 StartWatch();
             }
             catch (Exception ex)

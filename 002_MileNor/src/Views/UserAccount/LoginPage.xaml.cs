@@ -51,6 +51,9 @@ namespace MileNor.Views.UserAccount
 
         private void TXPassword_KeyDown(object sender, KeyEventArgs e)
         {
+            // Enter signs in, as the Login button does.
+            if (e.Key == Key.Enter)
+                BTNLogin_Click(sender, e);
         }
 
         private async void BTNLogin_Click(object sender, RoutedEventArgs e)

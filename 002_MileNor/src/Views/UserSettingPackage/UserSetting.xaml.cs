@@ -19,6 +19,7 @@ namespace MileNor.Views.UserSettingPackage
             // Offers the drive letters that VirtualDrive reports as available.
             COMDrives.ItemsSource = DataAccess.VirtualDrive.GetDriveAvailable();
             TXSelectOfflineRoot.Text = DataAccess.UserSettings.GetSetting("OfflineFolderRoot");
+            CHActivatePersonalAssistant.IsChecked = DataAccess.UserSettings.GetSetting("CHActivatePersonalAssistant").Trim().ToLower() == "true";
             try
             {
                 // An empty stored direction falls back to "1", which is then cast to the enum.
@@ -83,18 +84,17 @@ namespace MileNor.Views.UserSettingPackage
 
             try
             {
-                // Both the drive and the offline root must be chosen before anything is written.
+                // Both the drive and the offline root must be chosen before anything is written;
+                // the window stays open for the choice.
                 if (COMDrives.SelectedValue == null)
                 {
                     MessageBox.Show("Select Virtual drive.","RenraRio");
                     COMDrives.IsDropDownOpen = true;
-                    DialogResult = false;
                     return;
                 }
                 if (TXSelectOfflineRoot.Text.Trim() == "")
                 {
                     MessageBox.Show("Selected Root is not a path.", "RenraRio");
-                    DialogResult = false;
                     return;
                 }
                 // Stores only the letter plus ":\". For example, "E" becomes "E:\".
@@ -108,14 +108,14 @@ namespace MileNor.Views.UserSettingPackage
                     DataAccess.UserSettings.SetSetting("SyncDirection", ((int)DAVSyncConstant.SyncDirection.Download).ToString());
                 else if (SDMerge.IsChecked == true)
                     DataAccess.UserSettings.SetSetting("SyncDirection", ((int)DAVSyncConstant.SyncDirection.Merge).ToString());
-                // The watcher is started before the interval is saved.
-                SystemWatcher.StartWatch();
                 DataAccess.UserSettings.SetSetting("CheckSyncEveryMinutes", SLCheckSyncEvery.Value.ToString());
 
                 // The in-memory paths are reread from the store, so they match exactly what was
                 // persisted.
                 SyncPaths.VirtualDriveRoot = DataAccess.UserSettings.GetSetting("VirtualDriveRoot");
                 SyncPaths.OfflineFolderRoot = DataAccess.UserSettings.GetSetting("OfflineFolderRoot");
+                // The watcher then replaces the running one, on the new offline folder.
+                SystemWatcher.StartWatch();
 
                 MessageBox.Show("Saved", "RenraRio");
                 DialogResult = true;
