@@ -30,8 +30,7 @@ namespace MileNor.SyncEngin
         /// </summary>
         SyncHistory sh;
         /// <summary>
-        /// Only this field is closed by KillOperation; the upload opens its own local stream, so
-        /// this one stays null unless set from outside.
+        /// The local file being uploaded; KillOperation closes it to stop the transfer.
         /// </summary>
         public Stream stream;
         SyncDBContext db = new SyncDBContext();
@@ -166,7 +165,7 @@ namespace MileNor.SyncEngin
                     try
                     {
                         // Upload operation
-                        using (FileStream stream = new FileStream(this.LocalResource.LocalPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        using (stream = new FileStream(this.LocalResource.LocalPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             try
                             {

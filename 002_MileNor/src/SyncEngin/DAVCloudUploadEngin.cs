@@ -182,7 +182,7 @@ namespace MileNor.SyncEngin
                             // concurrent download cannot overwrite the file being read. It is
                             // released only in the cleanup below.
                             FileOpearationBlockEngin.BlockDownload(LocalResource.LocalPath);
-                            using (FileStream stream = new FileStream(LocalResource.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            using (stream = new FileStream(LocalResource.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
 
                             {
                                 try { 
@@ -311,8 +311,7 @@ namespace MileNor.SyncEngin
            
             try
             {
-                // Only the public stream field is released here; the FileStream in StartOperation
-                // is a separate local variable closed by its own using block.
+                // Closing the local file that StartOperation uploads from stops the transfer.
                 if (stream != null)
                 {
                     stream.Dispose();

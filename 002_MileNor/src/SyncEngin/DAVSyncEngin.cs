@@ -673,9 +673,9 @@ namespace MileNor.SyncEngin
                                                     }
                                                     else
                                                     {
-                                                        // or defult return rename actions
+                                                        // or the name before the first failed rename
                                                         oldValue = db.SyncHistory.Where(x => x.FileID == fileid && x.SyncState == DAVSyncConstant.SyncOperationState.Failed)
-                                                                                        .ToList().OrderBy(x => x.ActionDate).First().FilePathByName;
+                                                                                        .ToList().OrderBy(x => x.ActionDate).First().OldNameBeforRename;
                                                     }
                                                     // check if its folder
                                                     if (SystemWatcher.ISFolder(item.Last().FilePathByName))
@@ -820,6 +820,8 @@ namespace MileNor.SyncEngin
                     // set operation ticks
                     TimeSpan delay = TimeSpan.Zero;
                     TimeSpan period = TimeSpan.FromMinutes(ScheduleDelay);
+                    // A running schedule is stopped first, so only one timer fires.
+                    SyncScheduleStope();
                     // A zero due time fires the first run right away. Ticks are not serialized, so
                     // a run slower than the period overlaps the next one.
                     ScheduleTimer = new System.Threading.Timer(async (e) =>

@@ -511,14 +511,14 @@ namespace MileNor.SyncEngin
                     {
                         if (FileOpearationBlockEngin.ISRenameBlocked(e.OldFullPath))
                         {
-                            FileOpearationBlockEngin.ClearRenameBlock(e.FullPath);
+                            FileOpearationBlockEngin.ClearRenameBlock(e.OldFullPath);
                             return;
                         }
 
-                        // A file that already exists in the cloud under the new path is sent as a
+                        // A file that already exists in the cloud under the old path is sent as a
                         // cloud rename. Otherwise the rename is treated as a new file. Note that
                         // .Result blocks this handler thread until the check completes.
-                        if (DAVSyncEngin.DA.Exists(e.FullPath.MapToCloud()).Result)
+                        if (DAVSyncEngin.DA.Exists(e.OldFullPath.MapToCloud()).Result)
                         {
                             using (SyncDBContext db = new SyncDBContext())
                             {
