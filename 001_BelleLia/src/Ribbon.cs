@@ -34,13 +34,7 @@ namespace BelleLia
         {
             // As the main window's own Switch user button: the signed-in user's window closes
             // and a fresh one replaces it.
-            ViewNavigation.GetMainWindow.Close();
-            ViewNavigation.GetMainWindow = new MainWindow();
-            us.SetSetting("UserName", "");
-            us.SetSetting("UserPassword", "");
-            UserSessionINFO.UserINFO = null;
-            ViewNavigation.GetMainEntryWIN.Show();
-            ViewNavigation.GetMainEntryWIN.Start();
+            ViewNavigation.GetMainWindow.SwitchUser();
         }
         public void Upload(IRibbonControl control)
         {

@@ -141,16 +141,7 @@ namespace BelleLia.View
         {
             try
             {
-                // Close only hides this window because Closing cancels. A fresh window then
-                // replaces the shared instance, so the next user starts with empty views.
-                this.Close();
-                ViewNavigation.GetMainWindow = new MainWindow();
-                // Credentials and the session are cleared before the sign-in window opens.
-                us.SetSetting("UserName", "");
-                us.SetSetting("UserPassword", "");
-                UserSessionINFO.UserINFO = null;
-                ViewNavigation.GetMainEntryWIN.Show();
-                ViewNavigation.GetMainEntryWIN.Start();
+                SwitchUser();
             }
             catch (Exception ex)
             {
@@ -158,6 +149,23 @@ namespace BelleLia.View
                 WebExceptionHandel.AddToLogFile(ex, "BTNSwitchUser_Click() event ");
                 System.Windows.MessageBox.Show("try again", "RenraRio");
             }
+        }
+
+        /// <summary>
+        /// Also the ribbon's Switch user, on the shared main window.
+        /// </summary>
+        internal void SwitchUser()
+        {
+            // Close only hides this window because Closing cancels. A fresh window then
+            // replaces the shared instance, so the next user starts with empty views.
+            this.Close();
+            ViewNavigation.GetMainWindow = new MainWindow();
+            // Credentials and the session are cleared before the sign-in window opens.
+            us.SetSetting("UserName", "");
+            us.SetSetting("UserPassword", "");
+            UserSessionINFO.UserINFO = null;
+            ViewNavigation.GetMainEntryWIN.Show();
+            ViewNavigation.GetMainEntryWIN.Start();
         }
 
     }
