@@ -1,11 +1,15 @@
 // Stand-in of the cloud server that both parts talk to, which cannot be had here: WebDAV under
 // /remote.php/webdav on a stored folder (one sub-folder a user), status.php, the OCS user and share
-// calls and avatars, bound to 127.0.0.1.
+// calls and avatars, bound to 127.0.0.1. It stands in for the desktop client's notification server as
+// well: /Account/Login signs in with a cookie and the SignalR hub /FileNotificationHub sends each
+// WebDAV change to the user's connections.
 // Usage: CloudServer <port> <folder> <user:password>...
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
+using System.Text.Json;
+using Microsoft.AspNetCore.SignalR;
 using System.Xml.Linq;
 
 int port = int.Parse(args[0]);
@@ -16,12 +20,16 @@ XNamespace d = "DAV:", oc = "http://owncloud.org/ns";
 var fileIds = new ConcurrentDictionary<string, string>();
 var properties = new ConcurrentDictionary<string, ConcurrentDictionary<XName, string>>();
 var shares = new ConcurrentDictionary<string, List<int>>();
-int nextId = 0, nextShare = 0;
+var signIns = new ConcurrentDictionary<string, string>();
+const string SignInCookie = ".AspNetCore.Identity.Application";
+int nextId = 0, nextShare = 0, nextOperation = 0;
 
 var builder = WebApplication.CreateBuilder();
 builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
 builder.Logging.ClearProviders();
+builder.Services.AddSignalR();
 var app = builder.Build();
+var hub = app.Services.GetRequiredService<IHubContext<FileNotificationHub>>();
 
 string User(HttpContext c)
 {
@@ -48,6 +56,16 @@ string Local(string user, string path)
 }
 
 long Used(string folder) => new DirectoryInfo(folder).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+
+string ItemPath(string user, string full) => "/" + Path.GetRelativePath(UserRoot(user), full).Replace('\\', '/');
+
+Task Notify(string user, NotiFileSyncType type, string full, string old = null) =>
+    hub.Clients.Group(user).SendAsync("SendClientFileNoti", JsonSerializer.Serialize(new[] { new
+    {
+        OperationID = Interlocked.Increment(ref nextOperation), Email = user, FileSyncType = (int)type,
+        FilePathByName = ItemPath(user, full), ActionDate = DateTime.Now, SyncState = 2,
+        FileOldPathByName = old == null ? null : ItemPath(user, old), ApplicationUserId = user,
+    } }));
 
 string FileId(string full) => fileIds.GetOrAdd(full, _ => Interlocked.Increment(ref nextId).ToString("D8"));
 
@@ -94,6 +112,31 @@ app.MapPost("/ocs/v2.php/apps/files_sharing/api/v1/shares", (HttpContext c) =>
         new XElement("url", $"{c.Request.Scheme}://{c.Request.Host}/s/{token}")));
 });
 
+app.MapPost("/Account/Login", async (HttpContext c) =>
+{
+    var form = await c.Request.ReadFormAsync();
+    if (!users.TryGetValue(form["Email"].ToString(), out var password) || password != form["Password"]) return Results.Unauthorized();
+    string token = Guid.NewGuid().ToString("N");
+    signIns[token] = form["Email"].ToString();
+    c.Response.Cookies.Append(SignInCookie, token, new CookieOptions { Path = "/", HttpOnly = true });
+    return Results.Ok();
+});
+
+app.Use(async (c, next) =>
+{
+    if (c.Request.Path.StartsWithSegments("/FileNotificationHub"))
+    {
+        if (!c.Request.Cookies.TryGetValue(SignInCookie, out string token) || !signIns.TryGetValue(token, out string user))
+        {
+            c.Response.StatusCode = 401;
+            return;
+        }
+        c.Items["user"] = user;
+    }
+    await next();
+});
+app.MapHub<FileNotificationHub>("/FileNotificationHub");
+
 app.MapGet("/avatar/{user}/{size:int}", (int size) => Results.Bytes(Avatar.Png(Math.Clamp(size, 1, 512)), "image/png"));
 
 app.Map("/remote.php/webdav/{**path}", async (HttpContext c, string path) =>
@@ -130,11 +173,13 @@ app.Map("/remote.php/webdav/{**path}", async (HttpContext c, string path) =>
             if (isFile || isDir) return Results.StatusCode(405);
             if (!Directory.Exists(Path.GetDirectoryName(full))) return Results.StatusCode(409);
             Directory.CreateDirectory(full);
+            await Notify(user, NotiFileSyncType.Created, full);
             return Results.StatusCode(201);
         case "PUT":
             if (isDir) return Results.StatusCode(405);
             if (!Directory.Exists(Path.GetDirectoryName(full))) return Results.StatusCode(409);
             using (var file = File.Create(full)) await c.Request.Body.CopyToAsync(file);
+            await Notify(user, isFile ? NotiFileSyncType.Changed : NotiFileSyncType.Created, full);
             return Results.StatusCode(isFile ? 204 : 201);
         case "GET":
             return isFile ? Results.File(full, Mime(full)) : Results.NotFound();
@@ -142,6 +187,7 @@ app.Map("/remote.php/webdav/{**path}", async (HttpContext c, string path) =>
             if (isDir) Directory.Delete(full, true);
             else if (isFile) File.Delete(full);
             else return Results.NotFound();
+            await Notify(user, NotiFileSyncType.Deleted, full);
             return Results.StatusCode(204);
         case "COPY":
         case "MOVE":
@@ -159,6 +205,8 @@ app.Map("/remote.php/webdav/{**path}", async (HttpContext c, string path) =>
             else if (move) Directory.Move(full, target);
             else CopyFolder(full, target);
             if (move && fileIds.TryRemove(full, out string id)) fileIds[target] = id;
+            await Notify(user, !move ? NotiFileSyncType.Copied
+                : Path.GetDirectoryName(full) == Path.GetDirectoryName(target) ? NotiFileSyncType.Renamed : NotiFileSyncType.Moved, target, full);
             return Results.StatusCode(exists ? 204 : 201);
         default:
             return Results.StatusCode(405);
@@ -211,6 +259,16 @@ static void CopyFolder(string source, string target)
     Directory.CreateDirectory(target);
     foreach (string file in Directory.GetFiles(source)) File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
     foreach (string folder in Directory.GetDirectories(source)) CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+}
+
+/// <summary>The numbers of the desktop client's Constants.NotiFileSyncType.</summary>
+enum NotiFileSyncType { Created = 1, Changed = 2, Deleted = 3, Renamed = 4, Moved = 5, Copied = 6 }
+
+/// <summary>The notification hub: each signed-in connection joins its user's group.</summary>
+class FileNotificationHub : Hub
+{
+    public override Task OnConnectedAsync() =>
+        Groups.AddToGroupAsync(Context.ConnectionId, (string)Context.GetHttpContext().Items["user"]);
 }
 
 /// <summary>A square grey PNG of the asked size.</summary>

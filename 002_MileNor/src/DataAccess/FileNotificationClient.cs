@@ -42,7 +42,7 @@ namespace MileNor.DataAccess
                 var cookies = new CookieContainer();
                 handler.CookieContainer = cookies;
                 var client = new HttpClient(handler);
-                var uri = new Uri("http://203.0.113.10/Account/Login");
+                var uri = new Uri(Properties.Settings.Default.NotificationUrl + "/Account/Login");
                 await client.PostAsync(uri, formContent);
                 var responseCookies = cookies.GetCookies(uri);
                 return responseCookies[".AspNetCore.Identity.Application"];
@@ -72,7 +72,7 @@ namespace MileNor.DataAccess
 
 
                 connection = new HubConnectionBuilder()
-                .WithUrl("http://203.0.113.10/FileNotificationHub", options => { options.Cookies.Add(authenticationCookie); })
+                .WithUrl(Properties.Settings.Default.NotificationUrl + "/FileNotificationHub", options => { options.Cookies.Add(authenticationCookie); })
                 .Build();
 
                 connection.Closed += async (error) =>
