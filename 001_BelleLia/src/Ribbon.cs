@@ -79,7 +79,7 @@ namespace BelleLia
                     // The upload target folder is set on every call, before the window is shown.
                     ViewNavigation.GetUploadDownloadWIN.WebDavResourcePath = Properties.Settings.Default.CloudUrl + "/remote.php/webdav/OutLook Uploads";
                     ViewNavigation.GetUploadDownloadWIN.Show();
-                    ViewNavigation.GetUploadDownloadWIN.InitialUpload();
+                    ViewNavigation.GetUploadDownloadWIN.Dispatcher.BeginInvoke(new Action(ViewNavigation.GetUploadDownloadWIN.InitialUpload));
                 }
             }
             catch (Exception ex)

@@ -210,6 +210,10 @@ namespace MileNor.SyncEngin
                                 catch (Exception ex)
                                 {
                                     WebExceptionHandel.AddToLogFile(ex, "DAVCloudUploadEngin object");
+                                    // A killed upload finds its stream already closed and cleared by
+                                    // KillOperation, and ends with the cleanup below.
+                                    if (stream != null)
+                                    {
                                     try
                                     {
                                         KillOperation();
@@ -219,11 +223,12 @@ namespace MileNor.SyncEngin
                                         WebExceptionHandel.AddToLogFile(ex0, "DAVCloudupdateEngin  object ");
                                     }
 
-                                    // After logging and removing itself from the operation list,
-                                    // the engine restarts the whole upload from the beginning;
-                                    // each failure in this block triggers another attempt.
+                                    // Any other failure restarts the whole upload from the beginning,
+                                    // after logging and removing itself from the operation list; the
+                                    // new run owns the stream and the cleanup.
                                     StartOperation();
-
+                                    return;
+                                    }
                                 }
                             }
 

@@ -507,7 +507,7 @@ namespace MileNor.SyncEngin
                                                     {
                                                         // return rename actions
                                                         oldValue = db.SyncHistory.Where(x => x.FileID == fileid && x.SyncState == DAVSyncConstant.SyncOperationState.Done)
-                                                                                        .ToList().OrderBy(x => x.ActionDate).Last().OldNameBeforRename;
+                                                                                        .ToList().OrderBy(x => x.ActionDate).Last().FilePathByName;
                                                     }
                                                     else
                                                     {

@@ -137,7 +137,7 @@ namespace BelleLia.View.UploadDownLoad
                         ((Image)MainEX.Template.FindName("BTNCancelUploadICON", MainEX)).Source = new BitmapImage(new Uri("/BelleLia;component/Resources/ClearCloud.png", UriKind.RelativeOrAbsolute));
                         ((Button)MainEX.Template.FindName("BTNCancelUpload", MainEX)).ToolTip = "Clear From List";
                         UploadProgressView.Value = e.Bytes;
-                        ShareContainer.Visibility = Visibility.Visible;
+                        ShareContainer.Visibility = Visibility.Visible; MainEX.IsExpanded = true;
                         // The quota refresh blocks on .Result, so it runs on a worker. The display
                         // is updated on the main window's dispatcher.
                         Task.Factory.StartNew(() =>
