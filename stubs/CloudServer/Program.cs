@@ -217,7 +217,7 @@ app.Run();
 
 string Href(string user, string full)
 {
-    string relative = Path.GetRelativePath(UserRoot(user), full).Replace('\\', '/');
+    string relative = ItemPath(user, full).Substring(1);
     string escaped = relative == "." ? "" : string.Join("/", relative.Split('/').Select(Uri.EscapeDataString));
     return "/remote.php/webdav/" + escaped + (Directory.Exists(full) && escaped != "" ? "/" : "");
 }
