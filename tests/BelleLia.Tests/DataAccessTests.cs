@@ -61,6 +61,10 @@ namespace BelleLia.Tests
 
             var missing = WebRequestClient.CreateNewShare("nothing.pdf", "", OcsShareType.Link, OcsPermission.All, null, "").Result;
             Assert.Equal("failure", missing.Meta.Status);
+
+            // Shared in two ways, the listed item keeps the first share type.
+            Assert.Equal("ok", WebRequestClient.CreateNewShare("report.pdf", "bob@renrario.test", OcsShareType.Email, OcsPermission.Read, null, "").Result.Meta.Status);
+            Assert.Equal(OcsShareType.Link, List(cloud.WebDav).Single(i => i.Name == "report.pdf").ShareTypes);
         }
 
         [Fact]
@@ -84,11 +88,13 @@ namespace BelleLia.Tests
             var folder = List(cloud.WebDav).Single(i => i.Name == name);
             Assert.True(folder.IsFolder);
             Assert.True(folder.IsFavorite);
+            Assert.Equal("dav/directory", folder.ContentType);
             Assert.Equal(5, folder.Size);
             var file = List(folder.ResourceBaseUriByName).Single();
             Assert.False(file.IsFolder);
             Assert.False(file.IsFavorite);
             Assert.Equal("note.txt", file.Name);
+            Assert.Equal("text/plain", file.ContentType);
             Assert.Equal(5, file.Size);
             Assert.False(string.IsNullOrEmpty(file.FileId));
             Assert.NotEqual(folder.FileId, file.FileId);

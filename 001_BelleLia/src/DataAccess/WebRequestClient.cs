@@ -26,7 +26,9 @@ namespace BelleLia.DataAccess
                 UserSettings.SetSetting("UserName", UserName);
                 // Only the encrypted form of the password is kept in the settings.
                 UserSettings.SetSetting("UserPassword", CryptographyHelper.Encrypt(UserPassWord));
-                var UserINFO = await GETUserINFO(UserName, UserPassWord);
+                // Not resumed on the caller's thread, so a sign-in form that waits on Result is
+                // not blocked by its own continuation.
+                var UserINFO = await GETUserINFO(UserName, UserPassWord).ConfigureAwait(false);
 
                 if (UserINFO != null)
                 {
@@ -68,7 +70,7 @@ namespace BelleLia.DataAccess
                 request.Method = "GET";
                 // HttpWebRequest throws a WebException for error status codes, so the 401 branch
                 // below runs only if the response comes back without throwing.
-                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var response = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false))
                 {
                     if (response == null)
                         return null;
@@ -152,7 +154,7 @@ namespace BelleLia.DataAccess
                 // The explicit Basic header sends credentials on the first request instead of
                 // waiting for a 401 challenge.
                 request.Headers.Add("Authorization", GetHeaderAuthorization(UserNAme, UserPassword));
-                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var response = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false))
                 {
                     if (response == null)
                         return null;

@@ -24,9 +24,8 @@ namespace BelleLia.Helper
 
             //item is a folder
             resource.IsFolder = item.IsFolder == null ? false : (bool)item.IsFolder;
-            // A non-null IsFolder, whether true or false, sets the type to "dav/directory"; the
-            // item's own content type is kept only when IsFolder is null.
-            resource.ContentType = item.IsFolder == null ? item.ContentType : "dav/directory";
+            // A folder gets the type "dav/directory"; a file keeps its own content type.
+            resource.ContentType = resource.IsFolder ? "dav/directory" : item.ContentType;
             //tme of creation 
             resource.Created = item.CreationDate == null ? DateTime.MinValue : (DateTime)item.CreationDate;
             resource.ETag = item.ETag;
@@ -142,9 +141,9 @@ namespace BelleLia.Helper
 
                 if (additionalProperty.ContainsKey(key) && !string.IsNullOrEmpty(additionalProperty[key]))
                 {
-                    // The property is parsed as one integer, so a value listing several share
-                    // types fails to parse.
-                    resource.ShareTypes = (OcsShareType)int.Parse(additionalProperty[key]);
+                    // The property holds the text of its share-type elements run together, one
+                    // digit each, so an item shared in several ways keeps the first listed type.
+                    resource.ShareTypes = (OcsShareType)int.Parse(additionalProperty[key].Substring(0, 1));
                 }
 
                 ////Size

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace BelleLia.Models
@@ -38,7 +39,7 @@ namespace BelleLia.Models
         public class Groups
         {
             [XmlElement(ElementName = "element")]
-            public string Element { get; set; }
+            public List<string> Element { get; set; }
         }
 
         [XmlRoot(ElementName = "data")]

@@ -123,10 +123,10 @@ namespace BelleLia.View.EntryWindows
             catch (Exception Ex)
             {
                
-                // Any failure is logged and reported by message box, and the Try again button
-                // stays hidden.
+                // Any failure is logged and reported by message box, and Try again is shown.
                 DataAccess.WebExceptionHandel.AddToLogFile(Ex, "BTNTryAgain_Click() func ");
                 MessageBox.Show("Connection to server is failed , try again", "RenraRio");
+                BTNTryAgain.Visibility = Visibility.Visible;
                
             }
         }

@@ -85,8 +85,8 @@ namespace BelleLia.View.EntryWindows
             }
             catch (Exception Ex)
             {
-                // Errors are only logged here, with no message to the user.
                 DataAccess.WebExceptionHandel.AddToLogFile(Ex, "LogINAction() func ");
+                MessageBox.Show("failed to login Check your Internet connection and try again", "RenraRio");
             }
         }
 

@@ -153,8 +153,9 @@ namespace BelleLia.View.EntryWindows
             }
             catch (Exception Ex)
             {
-                // Failures here are only logged; the window stays on the status view.
+                // Failures are logged, and the status view offers Try again.
                 DataAccess.WebExceptionHandel.AddToLogFile(Ex, "Start() func ");
+                this.Dispatcher.Invoke(() => { css.CheckingServerState.Content = "Connection to server is failed , try again"; css.BTNTryAgain.Visibility = Visibility.Visible; });
             }
         }
        

@@ -31,12 +31,13 @@ namespace BelleLia.View.FileFolderOperation
         }
 
         /// <summary>
-        /// Runs on every close, so it also fires after OK or Enter have already set DialogResult to
-        /// true.
+        /// Runs on every close; a close without OK or Enter counts as cancelled, and their true
+        /// result is kept.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            this.DialogResult = false;
+            if (this.DialogResult == null)
+                this.DialogResult = false;
         }
 
         private void BTNOK_Click(object sender, RoutedEventArgs e)

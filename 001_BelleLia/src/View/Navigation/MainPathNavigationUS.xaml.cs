@@ -225,10 +225,9 @@ namespace BelleLia.View.Navigation
                     {
                         ShareItemsSide.Width = 220;
                     }
-                    string NameSide = (NavigationListView.SelectedItem as ResourceInfo).Name;
-                    // Tag holds the row's ResourceBaseUriByName, so the share view gets the
-                    // clicked row's path, which may differ from the selected row whose name is
-                    // shown.
+                    // The name and the path (Tag, the row's ResourceBaseUriByName) both come from
+                    // the clicked row.
+                    string NameSide = ((sender as Button).DataContext as ResourceInfo).Name;
                     string remotepath = (sender as Button).Tag.ToString();
                     // Names over 13 characters are cut to 12 plus "...", e.g. a 20-character name
                     // shows as 15 characters.
@@ -372,9 +371,7 @@ namespace BelleLia.View.Navigation
                     var _ResourceInfo = item.DataContext as ResourceInfo;
                     if (_ResourceInfo != null)
                     {
-                        // Shows the item's path on every left press in the grid; the DataObject
-                        // created next is not used.
-                        MessageBox.Show(_ResourceInfo.ResourceBaseUriByName);
+                        // The DataObject created here is not used.
                         DataObject DataObject = new DataObject();
                     }
                 }

@@ -74,7 +74,7 @@ namespace BelleLia.View.Shares
                     // removing the base address and its trailing slash.
                     var ResourceByName = ResourceBaseUriByName.Replace(Properties.Settings.Default.CloudUrl + "/remote.php/webdav/", "");
                     // Unboxing a null SelectedValue throws NullReferenceException, so sharing with
-                    // no type chosen only writes to the log.
+                    // no type chosen ends in the catch below.
                     Constants.OcsShareType shareType = (Constants.OcsShareType)COMShareType.SelectedValue;
                     var shareWith = TXShareWith.Text.Trim();
                     Constants.OcsPermission permissions = (Constants.OcsPermission)COMSharePermission.SelectedValue;
@@ -88,13 +88,8 @@ namespace BelleLia.View.Shares
                         // than "failure" or "ok" leaves the link box unchanged and shows nothing.
                         if (cshare.Meta.Status.ToLower().Trim() == "failure")
                         {
-                            // Dispatcher.Invoke runs the UI update on the control's thread,
-                            // whichever thread the await resumed on.
-                            Dispatcher.Invoke(() =>
-                            {
-                                TXShareLink.Text = cshare.Data.Url;
-                                System.Windows.Forms.MessageBox.Show("Done");
-                            });
+                            // A refused share fills no link; the server's message is shown.
+                            System.Windows.Forms.MessageBox.Show("Share failed: " + cshare.Meta.Message, "RenraRio");
                         }
                         else if (cshare.Meta.Status.ToLower().Trim() == "ok")
                         {
@@ -110,6 +105,7 @@ namespace BelleLia.View.Shares
             catch (Exception ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "BTNGOShare_Click() func ");
+                System.Windows.Forms.MessageBox.Show("Choose a share type, check your Internet connection and try again.", "RenraRio");
             }
 
         }

@@ -38,9 +38,9 @@ namespace BelleLia.View.UploadDownLoad
         public Stream stream;
 
         /// <summary>
-        /// async void so the constructor and the Retry button can start it without awaiting. Only
-        /// the outer catches show Retry; failures caught by the inner handlers are logged and leave
-        /// Retry hidden.
+        /// async void so the constructor and the Retry button can start it without awaiting. Every
+        /// failure, and a download that the server refuses, is logged where it can be and shows
+        /// Retry.
         /// </summary>
         public async void Download()
         {
@@ -49,7 +49,7 @@ namespace BelleLia.View.UploadDownLoad
                 BTNRetryDownload.Visibility = Visibility.Hidden;
                 DownloadProgressView.Value = 0;
                 HttpMessageHandler httpMessageHandler = new HttpClientHandler { Credentials = Credentials.GetNetworkCredential() };
-                using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, false))
+                using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, true))
                 {
                     try
                     {
@@ -69,12 +69,13 @@ namespace BelleLia.View.UploadDownLoad
                         {
                             try
                             {
-                                await webDavSession.DownloadFileWithProgressAsync(WebDavResourcePath, stream, progress, CancellationToken.None);
+                                if (!await webDavSession.DownloadFileWithProgressAsync(WebDavResourcePath, stream, progress, CancellationToken.None))
+                                    BTNRetryDownload.Visibility = Visibility.Visible;
                             }
-                            catch(Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Download() func "); }
+                            catch(Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Download() func "); BTNRetryDownload.Visibility = Visibility.Visible; }
                         }
                     }
-                    catch (Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Download() func "); }
+                    catch (Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Download() func "); BTNRetryDownload.Visibility = Visibility.Visible; }
                 }//fw
             }
             catch (WebException ex) {
@@ -90,13 +91,9 @@ namespace BelleLia.View.UploadDownLoad
         {
             try
             {
-                 // Redraws only when the byte count is an exact multiple of 1000 (e.g. 5000, not
-                 // 5123), which throttles UI updates.
-                 if (e.Bytes % 1000 == 0)
-                    {
-                        DownloadProgressView.Maximum = e.TotalBytes;
-                        DownloadProgressView.Value = e.Bytes;
-                    }
+                 // Each report redraws the bar.
+                 DownloadProgressView.Maximum = e.TotalBytes;
+                 DownloadProgressView.Value = e.Bytes;
                     // A finished download removes its own row from the list.
                     if (e.TotalBytes == e.Bytes)
                     {

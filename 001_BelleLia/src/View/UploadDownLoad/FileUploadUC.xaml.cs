@@ -73,7 +73,7 @@ namespace BelleLia.View.UploadDownLoad
                 UploadProgressView.Value = 0;
                 if (!await dc.Exists(WebDavResourceBasePath)) { await dc.CreateDirectory(WebDavResourceBasePath); }
                 HttpMessageHandler httpMessageHandler = new HttpClientHandler { Credentials = Credentials.GetNetworkCredential() };
-                using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, false))
+                using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, true))
                 {
                     try
                     {
@@ -82,15 +82,17 @@ namespace BelleLia.View.UploadDownLoad
                         IProgress<WebDavProgress> progress = new Progress<WebDavProgress>();
                         ((Progress<WebDavProgress>)progress).ProgressChanged += Progress_ProgressChanged;
 
-                        // The field keeps the read stream so Cancel can close it mid-upload.
+                        // The field keeps the read stream so Cancel can close it mid-upload. An
+                        // upload that the server refuses or that fails offers Retry.
                         using (stream = File.OpenRead(LocalFilePath))
                         {
                             try
                             {
-                                await webDavSession.UploadFileWithProgressAsync(WebDavResourceBasePath + "/" + FileName, stream, MimeTypeMap.GetMimeType(Path.GetExtension(FileName)), progress, CancellationToken.None);
-                            }catch (Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Upload() func "); }
+                                if (!await webDavSession.UploadFileWithProgressAsync(WebDavResourceBasePath + "/" + FileName, stream, MimeTypeMap.GetMimeType(Path.GetExtension(FileName)), progress, CancellationToken.None))
+                                    BTNRetryUpload.Visibility = Visibility.Visible;
+                            }catch (Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Upload() func "); BTNRetryUpload.Visibility = Visibility.Visible; }
                         }
-                    }catch (Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Upload() func "); }
+                    }catch (Exception ex) { WebExceptionHandel.AddToLogFile(ex, "Upload() func "); BTNRetryUpload.Visibility = Visibility.Visible; }
                     
                 }//fw
             }
@@ -105,16 +107,12 @@ namespace BelleLia.View.UploadDownLoad
         {
             try
             {
-                // Redraws only on exact multiples of 1000 bytes to throttle updates. The final
-                // value is set again at completion.
-                if (e.Bytes % 1000 == 0)
+                // Each report redraws the bar. The final value is set again at completion.
+                this.Dispatcher.Invoke(() =>
                 {
-                    this.Dispatcher.Invoke(() =>
-                    {
-                        UploadProgressView.Maximum = e.TotalBytes;
-                        UploadProgressView.Value = e.Bytes;
-                    });
-                }
+                    UploadProgressView.Maximum = e.TotalBytes;
+                    UploadProgressView.Value = e.Bytes;
+                });
                 // Completion is detected when the byte count reaches the total, not when the
                 // upload task ends.
                 if (e.TotalBytes == e.Bytes)  //Upload Done
@@ -213,18 +211,21 @@ namespace BelleLia.View.UploadDownLoad
                         SharePermission_ = (OcsPermission)COMSharePermission.SelectedValue;
                         TXSharePassword_ = TXSharePassword.Text.Trim();
                     });
-                    // Nested worker: the share call blocks on .Result.
+                    // Nested worker: the share call blocks on .Result, and its failure reaches the
+                    // catch below through Wait.
                     Task.Factory.StartNew(() =>
                     {
                         var cshare = WebRequestClient.CreateNewShare(Path_, "", OcsShareType.Link, SharePermission_, false, TXSharePassword_).Result;
                         if (cshare != null) { 
-                        // Both "failure" and "ok" re-enable the button and show Data.Url with the
-                        // share panel expanded. Any other status leaves the button disabled.
+                        // "failure" re-enables the button and shows the server's message; "ok" also
+                        // shows Data.Url with the share panel expanded. Any other status leaves the
+                        // button disabled.
                         if (cshare.Meta.Status.ToLower().Trim() == "failure") {
                             this.Dispatcher.Invoke(() =>
                             {
-                                BTNShare.IsEnabled = true; TXShareLink.Text = cshare.Data.Url; MainEX.IsExpanded = true; ShareContainer.IsExpanded = true;
+                                BTNShare.IsEnabled = true;
                             });
+                            System.Windows.MessageBox.Show("Share failed: " + cshare.Meta.Message, "RenraRio");
                             return;
                         }
                           if (cshare.Meta.Status.ToLower().Trim() == "ok") {
@@ -233,11 +234,11 @@ namespace BelleLia.View.UploadDownLoad
                                 BTNShare.IsEnabled = true; TXShareLink.Text = cshare.Data.Url; MainEX.IsExpanded = true; ShareContainer.IsExpanded = true;
                             });
                         }}
-                    });// END Thread 
+                    }).Wait();// END Thread 
                 }
             }//fw
             catch (Exception ex) {
-                BTNShare.IsEnabled = true;
+                this.Dispatcher.Invoke(() => { BTNShare.IsEnabled = true; });
                 WebExceptionHandel.AddToLogFile(ex, "BTNOpenFileLocation_Click() event ");
                 System.Windows.MessageBox.Show("Share faild check your Internet connection and try again .", "RenraRio");
             }
