@@ -27,7 +27,7 @@ namespace MileNor
         Mutex myMutex;
         void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            WebExceptionHandel.AddToLogFile(null, "Application_DispatcherUnhandledException() event : " + e.ToString());
+            WebExceptionHandel.AddToLogFile(e.Exception, "Application_DispatcherUnhandledException() event");
             e.Handled = true;
         }
         /// <summary>

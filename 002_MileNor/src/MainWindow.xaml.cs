@@ -170,9 +170,8 @@ namespace MileNor
                 if (Directory.Exists(UserSettings.GetSetting("OfflineFolderRoot").Trim()))
                 {
 
-                    // The trimmed value is tested, but the untrimmed setting is what Explorer
-                    // receives.
-                    System.Diagnostics.Process.Start("explorer.exe", UserSettings.GetSetting("OfflineFolderRoot"));
+                    // Explorer receives the trimmed value that was tested.
+                    System.Diagnostics.Process.Start("explorer.exe", UserSettings.GetSetting("OfflineFolderRoot").Trim());
                 }
                 else
                 {

@@ -14,6 +14,8 @@ namespace MileNor.Tests
             string local = cloud.MapToLocal();
             Assert.Equal(@"C:\Users\ann\RenraRio\docs\a b.txt", local);
             Assert.Equal(cloud, local.MapToCloud());
+            Assert.False(new DAVLocalResourceModel(local).IsFolder);
+            Assert.True(new DAVLocalResourceModel(@"C:\Users\ann\RenraRio\docs").IsFolder);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace MileNor.DataAccess
                 var handler = new HttpClientHandler();
                 var cookies = new CookieContainer();
                 handler.CookieContainer = cookies;
-                var client = new HttpClient(handler);
+                using var client = new HttpClient(handler);
                 var uri = new Uri(Properties.Settings.Default.NotificationUrl + "/Account/Login");
                 await client.PostAsync(uri, formContent);
                 var responseCookies = cookies.GetCookies(uri);
@@ -67,6 +67,8 @@ namespace MileNor.DataAccess
                 authenticationCookie = await AuthenticateUserGetCookie();
                 while (authenticationCookie == null)
                 {
+                    // A refused or unreachable sign-in is tried again after a pause.
+                    await System.Threading.Tasks.Task.Delay(5000);
                     authenticationCookie = await AuthenticateUserGetCookie();
                 }
 
@@ -75,10 +77,21 @@ namespace MileNor.DataAccess
                 .WithUrl(Properties.Settings.Default.NotificationUrl + "/FileNotificationHub", options => { options.Cookies.Add(authenticationCookie); })
                 .Build();
 
+                // A closed connection is started again, after a pause each time, until it runs.
                 connection.Closed += async (error) =>
                 {
-                    await System.Threading.Tasks.Task.Delay(new Random().Next(0, 5) * 1000);
-                    await connection.StartAsync();
+                    while (connection.State == HubConnectionState.Disconnected)
+                    {
+                        await System.Threading.Tasks.Task.Delay(new Random().Next(0, 5) * 1000);
+                        try
+                        {
+                            await connection.StartAsync();
+                        }
+                        catch (Exception EX)
+                        {
+                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / Closed");
+                        }
+                    }
                 };
 
                 connection.On<string>("SendClientFileNoti", async (NotiJson) =>
@@ -136,10 +149,9 @@ namespace MileNor.DataAccess
                                                     }
 
                                                 }
-                                                catch (Exception)
+                                                catch (Exception EX)
                                                 {
-
-
+                                                    DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / File.Delete");
                                                 }
                                             }
                                         }
@@ -313,6 +325,9 @@ namespace MileNor.DataAccess
             catch (Exception EX)
             {
                 DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub");
+                // The connection that did not start is let go, and a new one is tried after a pause.
+                if (connection != null) await connection.DisposeAsync();
+                await System.Threading.Tasks.Task.Delay(5000);
                 await StartConnection();
 
 

@@ -686,8 +686,9 @@ namespace MileNor.DataAccess
             catch (Exception ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "StartSession() func");
-                // Any unexpected failure restarts the whole session flow, with no delay or retry
-                // limit.
+                // Any unexpected failure restarts the whole session flow after four seconds, as an
+                // unreachable server does.
+                await Task.Delay(4000);
                 StartSession();
             }
           

@@ -22,11 +22,13 @@ namespace MileNor.SyncEngin
         /// updates.
         /// </summary>
         private SyncDBContext db = new SyncDBContext();
+        private int Restarts;
 
         /// <summary>
         /// Writes a history row marked Failed as soon as the job is created. If the app stops
         /// before the folder is created, the row remains as a record of the unfinished job.
-        /// SaveChangesAsync is not awaited, so the constructor returns before the insert completes.
+        /// The insert is finished before the constructor returns, so StartOperation has the context
+        /// to itself.
         /// </summary>
         public DAVCloudCreateFolderEngin(string CreatedFolder)
         {
@@ -40,7 +42,7 @@ namespace MileNor.SyncEngin
             sh.FileSyncType = DAVSyncConstant.FileSyncType.CloudCreateFolder;
             sh.FilePathByName = CreatedFolder;
             sh.SyncState = DAVSyncConstant.SyncOperationState.Failed;
-            db.SyncHistory.Add(sh); db.SaveChangesAsync();
+            db.SyncHistory.Add(sh); db.SaveChanges();
         }
 
 
@@ -133,8 +135,8 @@ namespace MileNor.SyncEngin
         #region methods
         /// <summary>
         /// On success the history row is deleted, so only jobs that did not finish stay in history.
-        /// The job leaves SyncOperationList whether or not the create succeeded. On any exception
-        /// the error is logged and the whole operation runs again.
+        /// The job leaves SyncOperationList whether or not the create succeeded. On an exception
+        /// the error is logged and the whole operation runs again, a few times at most.
         /// </summary>
         public async void StartOperation()
         {
@@ -159,7 +161,7 @@ namespace MileNor.SyncEngin
             catch (Exception ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "DAVCloudCreateFolderEngin / object ");
-                this.StartOperation();
+                SyncOperations.RestartOperation(this, Restarts++);
             }
         }
         /// <summary>

@@ -17,6 +17,7 @@ namespace MileNor.SyncEngin
         private DAVSyncConstant.SyncOnCompleteEvent SyncOnCompleteEvent_;
         private Double ProgressBarMaximum_;
         private Double ProgressBarValue_;
+        private int Restarts;
         /// <summary>
         /// Unlike create and rename, the delete job writes its history row when StartOperation
         /// runs, not at construction.
@@ -120,9 +121,9 @@ namespace MileNor.SyncEngin
         /// <summary>
         /// Each run opens its own context and first records a Failed row keyed by the file's
         /// FileID. After a successful delete it removes every history row for that FileID,
-        /// including earlier rename or failed entries. On any exception the whole method runs
-        /// again, which inserts a new Failed row each time. The job leaves the queue whether or not
-        /// the delete succeeded.
+        /// including earlier rename or failed entries. On an exception it is logged and the whole
+        /// method runs again, a few times at most, which inserts a new Failed row each time. The
+        /// job leaves the queue whether or not the delete succeeded.
         /// </summary>
         public async void StartOperation()
         {
@@ -146,7 +147,7 @@ namespace MileNor.SyncEngin
                         // The SyncOperationState setter does not raise a change notification, so
                         // it is raised here explicitly.
                         OnPropertyChanged("SyncOperationState");
-                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID));
+                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName)));
                         await db.SaveChangesAsync();
                         // Setting the backing field skips the change notification for the maximum.
                         // The maximum is already 100 from construction.
@@ -155,9 +156,10 @@ namespace MileNor.SyncEngin
                     }
                     this.KillOperation();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    this.StartOperation();
+                    WebExceptionHandel.AddToLogFile(ex, "DAVCloudDeleteEngin  object ");
+                    SyncOperations.RestartOperation(this, Restarts++);
                 }
             }
         }

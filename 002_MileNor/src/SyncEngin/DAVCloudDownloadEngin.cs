@@ -103,6 +103,7 @@ namespace MileNor.SyncEngin
         }
         string FullPath;
         public Stream stream;
+        private int Restarts;
         public DAVCloudDownloadEngin(string FullPath)
         {
             this.OperationID = System.Guid.NewGuid();
@@ -119,7 +120,7 @@ namespace MileNor.SyncEngin
             // Unlike the upload, the history row starts as UnderProgress.
             sh.SyncState = DAVSyncConstant.SyncOperationState.UnderProgress;
             db.SyncHistory.Add(sh);
-            db.SaveChangesAsync();
+            db.SaveChanges();
         }
         public async void StartOperation()
         {
@@ -142,7 +143,7 @@ namespace MileNor.SyncEngin
                     // the end of StartOperation.
                     FileOpearationBlockEngin.BlockUpload(FullPath.MapToLocal());
                     // Session which will be reused for all actions 
-                    using (WebDavSession webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), handler, false))
+                    using (WebDavSession webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), handler, true))
                     {
                         webDavSession.Timeout = Timeout.InfiniteTimeSpan;
                         webDavSession.DefaultRequestHeaders.Add("Authorization", Credentials.GetHeaderAuthorization());
@@ -177,9 +178,16 @@ namespace MileNor.SyncEngin
                                 catch (Exception ex)
                                 {
                                     WebExceptionHandel.AddToLogFile(ex, "DAVCloudDownloadEngin");
-                                    // Retry is recursive and has no limit, so a download that
-                                    // keeps failing restarts again and again.
-                                    StartOperation(); //For Download Resume
+                                    // The retry, a pause later and a few times at most, needs the
+                                    // file closed to replace it, and then owns the stream and the
+                                    // cleanup. A killed download has no stream and is not retried.
+                                    if (stream != null && Restarts++ < DAVSyncConstant.RestartLimit)
+                                    {
+                                        stream.Dispose();
+                                        await Task.Delay(5000);
+                                        StartOperation(); //For Download Resume
+                                        return;
+                                    }
                                 }
                             }
                         }
@@ -256,14 +264,10 @@ namespace MileNor.SyncEngin
         {
             try
             {
-                if (e.Bytes % 1000 == 0)
-                {
-                    this.ProgressBarMaximum = e.TotalBytes;
-                    this.ProgressBarValue = e.Bytes;
-                }
-                // A report where TotalBytes is greater than Bytes also satisfies this test, so
-                // most reports set the bar to full.
-                if (e.TotalBytes == e.Bytes || e.TotalBytes > e.Bytes)
+                this.ProgressBarMaximum = e.TotalBytes;
+                this.ProgressBarValue = e.Bytes;
+                // The last report sets the bar to full.
+                if (e.TotalBytes == e.Bytes)
                 {
                     this.ProgressBarMaximum = e.TotalBytes;
                     this.ProgressBarValue = e.TotalBytes;
@@ -278,6 +282,7 @@ namespace MileNor.SyncEngin
 
         public void Dispose()
         {
+            db.Dispose();
         }
     }
 }

@@ -20,10 +20,11 @@ namespace MileNor.SyncEngin
         private Double ProgressBarMaximum_;
         private Double ProgressBarValue_;
         private SyncDBContext db = new SyncDBContext();
+        private int Restarts;
 
         /// <summary>
         /// Records the rename as Failed at creation, keyed by the FileID of the new path. The
-        /// insert is started without waiting for it to finish.
+        /// insert is finished before the constructor returns.
         /// </summary>
         public DAVCloudRenameEngin(string OldPath, string NewPath)
         {
@@ -40,7 +41,7 @@ namespace MileNor.SyncEngin
             sh.OldNameBeforRename = OldPath;
             sh.SyncState = DAVSyncConstant.SyncOperationState.Failed;
             sh.FileID = FileIdentifier.GetFileID(NewPath);
-            db.SyncHistory.Add(sh); db.SaveChangesAsync();
+            db.SyncHistory.Add(sh); db.SaveChanges();
         }
 
 
@@ -155,24 +156,24 @@ namespace MileNor.SyncEngin
                     // Deletes every row with this FileID, including sh itself, and then adds sh
                     // again marked Done. The result is that only one Done row remains per renamed
                     // file.
-                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID));
+                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName)));
                     await db.SaveChangesAsync();
                     sh.SyncState = DAVSyncConstant.SyncOperationState.Done;
                     db.SyncHistory.Add(sh); await db.SaveChangesAsync();
 
-
+                    SyncOperationState = DAVSyncConstant.SyncOperationState.Done;
                     OnPropertyChanged("SyncOperationState");
 
 
                 }
-                // The job leaves the queue whether or not the move succeeded. On any exception the
-                // error is logged and the whole operation runs again.
+                // The job leaves the queue whether or not the move succeeded. On an exception the
+                // error is logged and the whole operation runs again, a few times at most.
                 this.KillOperation();
             }
             catch (Exception ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "DAVCloudRenameEngin  object ");
-                StartOperation();
+                SyncOperations.RestartOperation(this, Restarts++);
             }
         }
         public void KillOperation()

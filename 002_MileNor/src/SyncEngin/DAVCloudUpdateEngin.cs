@@ -132,9 +132,9 @@ namespace MileNor.SyncEngin
             this.sh.SyncState = DAVSyncConstant.SyncOperationState.Failed;
             this.sh.FileID = FileIdentifier.GetFileID(LocalResource.LocalPath);
             db.SyncHistory.Add(sh);
-            // This save is not awaited, so it can still be running when StartOperation uses the
-            // same context; the Done path saves the context again.
-            db.SaveChangesAsync();
+            // The row is written before StartOperation uses the same context; the Done path saves
+            // the context again.
+            db.SaveChanges();
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace MileNor.SyncEngin
                     Credentials = Credentials.GetNetworkCredential()
                 };
                 // Session which will be reused for all actions 
-                using (WebDavSession webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), handler, false))
+                using (WebDavSession webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), handler, true))
                 {
                     // The timeout is infinite so large uploads are not cut off; a stalled
                     // connection then waits until the operation is killed.
@@ -182,7 +182,7 @@ namespace MileNor.SyncEngin
                                     this.SyncOperationState = DAVSyncConstant.SyncOperationState.Done;
                                     OnPropertyChanged("SyncOperationState");
                                     // history for filter file id
-                                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID));
+                                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName)));
                                     await db.SaveChangesAsync();
                                     // history insert
                                     sh.SyncState = DAVSyncConstant.SyncOperationState.Done;
@@ -241,13 +241,9 @@ namespace MileNor.SyncEngin
         {
             try
             {
-                // Updating only at exact multiples of 1000 bytes limits UI notifications; other
-                // counts are skipped until the final report.
-                if (e.Bytes % 1000 == 0)
-                {
-                    this.ProgressBarMaximum = e.TotalBytes;
-                    this.ProgressBarValue = e.Bytes;
-                }
+                // Each report updates the bar.
+                this.ProgressBarMaximum = e.TotalBytes;
+                this.ProgressBarValue = e.Bytes;
                 // The final report always fills the bar, even when the byte count is not a
                 // multiple of 1000.
                 if (e.TotalBytes == e.Bytes)

@@ -31,6 +31,7 @@ namespace MileNor.SyncEngin
         private double ProgressBarValue_;
         private SyncHistory sh;
         public Stream stream;
+        private int Restarts;
         /// <summary>
         /// The history row starts as Failed and is saved before any upload begins, so an upload
         /// that never reaches the success branch stays recorded as failed.
@@ -52,8 +53,9 @@ namespace MileNor.SyncEngin
             sh.FileID = FileIdentifier.GetFileID(LocalResource.LocalPath);
 
             db.SyncHistory.Add(sh);
-            // This save is not awaited, so the constructor returns before the row is written.
-            db.SaveChangesAsync();
+            // The row is written before the constructor returns, and a failed write reaches the
+            // caller.
+            db.SaveChanges();
 
         }
 
@@ -153,7 +155,7 @@ namespace MileNor.SyncEngin
         { try { 
             var httpClientHandler = new HttpClientHandler() { Credentials = Credentials.GetNetworkCredential() }; 
                 
-           using (var webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), httpClientHandler, false))
+           using (var webDavSession = new WebDavSession(new Uri(Properties.Settings.Default.CloudUrl + "/remote.php/webdav"), httpClientHandler, true))
             {
 
 
@@ -201,8 +203,8 @@ namespace MileNor.SyncEngin
                                         // Earlier rows with the same file number are removed first
                                         // and then this row is re-added as Done, so each file
                                         // keeps a single history entry even if it was renamed in
-                                        // between.
-                                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID)); await db.SaveChangesAsync();
+                                        // between. Without a file number the rows go by this path.
+                                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName))); await db.SaveChangesAsync();
                                         sh.SyncState = DAVSyncConstant.SyncOperationState.Done;
                                         db.SyncHistory.Add(sh); await db.SaveChangesAsync();
                                     }
@@ -211,8 +213,9 @@ namespace MileNor.SyncEngin
                                 {
                                     WebExceptionHandel.AddToLogFile(ex, "DAVCloudUploadEngin object");
                                     // A killed upload finds its stream already closed and cleared by
-                                    // KillOperation, and ends with the cleanup below.
-                                    if (stream != null)
+                                    // KillOperation, and ends with the cleanup below, as does one
+                                    // that has been restarted a few times already.
+                                    if (stream != null && Restarts++ < DAVSyncConstant.RestartLimit)
                                     {
                                     try
                                     {
@@ -223,9 +226,10 @@ namespace MileNor.SyncEngin
                                         WebExceptionHandel.AddToLogFile(ex0, "DAVCloudupdateEngin  object ");
                                     }
 
-                                    // Any other failure restarts the whole upload from the beginning,
-                                    // after logging and removing itself from the operation list; the
-                                    // new run owns the stream and the cleanup.
+                                    // Any other failure restarts the whole upload from the beginning
+                                    // after a pause, after logging and removing itself from the
+                                    // operation list; the new run owns the stream and the cleanup.
+                                    await Task.Delay(5000);
                                     StartOperation();
                                     return;
                                     }
@@ -275,16 +279,11 @@ namespace MileNor.SyncEngin
             try
             {
 
-                // The bar updates only when the byte count is an exact multiple of 1000. For
-                // example, 5000 updates it but 5120 does not, so the final report below is what
-                // guarantees the bar reaches full.
-                if (e.Bytes % 1000 == 0)
-                {
-                    ProgressBarMaximum = e.TotalBytes;
+                // Each report updates the bar; the final report below also guarantees it reaches
+                // full.
+                ProgressBarMaximum = e.TotalBytes;
 
-                    ProgressBarValue = e.Bytes;
-
-                }
+                ProgressBarValue = e.Bytes;
 
                 // The completion report always fills the bar, for example 7340 of 7340, even when
                 // the total is not a multiple of 1000.

@@ -17,8 +17,8 @@ namespace MileNor.SyncEngin
             this.LocalPath = LocalPath;
             try
             {
-                // ISFolder returns true when the path has an extension, so "a.txt" counts as a
-                // folder here.
+                // ISFolder returns true when the path has no extension, so "a.txt" counts as a
+                // file here.
                 IsFolder = LocalPath.ISFolder();
                 if (IsFolder)
                 {
@@ -49,7 +49,7 @@ namespace MileNor.SyncEngin
     {
         public static bool ISFolder(this String LocalPath)
         {
-            return (Path.HasExtension(LocalPath));
+            return (!Path.HasExtension(LocalPath));
         }
         /// <summary>
         /// Removes the server prefix, changes '/' to '\' and puts the offline root in front, for

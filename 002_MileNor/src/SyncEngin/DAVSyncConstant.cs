@@ -5,6 +5,11 @@ namespace MileNor.SyncEngin
     public class DAVSyncConstant
     {
         /// <summary>
+        /// How often a failed job starts itself again, a pause apart, before it ends and leaves its
+        /// Failed history row to the offline commit.
+        /// </summary>
+        public const int RestartLimit = 3;
+        /// <summary>
         /// The numbers may be stored in the history database, so changing them changes how existing
         /// rows are read.
         /// </summary>

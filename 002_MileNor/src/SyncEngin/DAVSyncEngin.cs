@@ -356,10 +356,9 @@ namespace MileNor.SyncEngin
                                                                         // go go go
                                                                         DAVCloudUploadEngin ECU = new DAVCloudUploadEngin(new DAVLocalResourceModel(file));
                                                                         SyncOperations.SyncOperationList.Add(ECU);
-                                                                        // This subfolder edit branch adds "localcreate:",
-                                                                        // whereas the root edit branch adds "localchange:"
-                                                                        // before it starts.
-                                                                        SystemWatcher.BlockedAction.Add("localcreate:" + file);
+                                                                        // An edit adds "localchange:", as in the root edit
+                                                                        // branch, before it starts.
+                                                                        SystemWatcher.BlockedAction.Add("localchange:" + file);
                                                                         ECU.StartOperation();
                                                                     }
                                                                 }
@@ -440,11 +439,11 @@ namespace MileNor.SyncEngin
                         }
                         }
                     } 
+                    else
+                    {
+                        System.Windows.MessageBox.Show("The offline root Directory not exist!", "RenraRio");
+                    }
                     #endregion
-                }
-                else
-                {
-                    System.Windows.MessageBox.Show("The offline root Directory not exist!", "RenraRio");
                 }
             }
             catch (Exception ex)
@@ -576,8 +575,7 @@ namespace MileNor.SyncEngin
                                                 {
                                                     // The update runs only for an accepted, ready file
                                                     // with no upload or update already waiting under the
-                                                    // same title. Exceptions from this block are
-                                                    // swallowed without logging.
+                                                    // same title.
                                                     if (SystemWatcherBlackList.AcceptedFile(new System.IO.FileInfo(lastFilePath)) &&
                                                         SystemWatcher.FileIsReady(lastFilePath) &&
                                                         !SyncOperations.SyncOperationList.Any(x =>
@@ -596,7 +594,7 @@ namespace MileNor.SyncEngin
                                                 }
                                                 catch (Exception ex)
                                                 {
-
+                                                    MileNor.DataAccess.WebExceptionHandel.AddToLogFile(ex, "CommitOfflineSync() func / Update file");
                                                 }
                                             }
                                         }
@@ -767,9 +765,13 @@ namespace MileNor.SyncEngin
                                             }
                                         } 
                                         #endregion
-                                        //// -- clean
-                                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == fileid));
-                                        db.SaveChanges();
+                                        //// -- clean the rows handed on above. A job or a failed retry
+                                        // keeps its own row, and a file still in use keeps its rows.
+                                        if (!File.Exists(item.Last().FilePathByName) || SystemWatcher.FileIsReady(item.Last().FilePathByName))
+                                        {
+                                            db.SyncHistory.RemoveRange(item);
+                                            db.SaveChanges();
+                                        }
                                     }
                                     catch (Exception ex)
                                     {
@@ -831,16 +833,15 @@ namespace MileNor.SyncEngin
                             // get Sync Direction
                             string str = MileNor.DataAccess.UserSettings.GetSetting("SyncDirection").Trim(); ;
                             // An empty SyncDirection setting falls back to "1". Any other text
-                            // that is not an integer makes int.Parse throw inside the timer
-                            // callback, and nothing here catches it.
-                            int cool = int.Parse(str == "" ? "1" : str);
+                            // that is not an integer skips this tick.
+                            if (!int.TryParse(str == "" ? "1" : str, out int cool)) return;
                             // The integer is cast to the enum without a range check. A value that
                             // matches none of Download, Upload or Merge skips every branch below,
                             // so only the offline commit runs on that tick.
                             var sync_up_Downorboth = (DAVSyncConstant.SyncDirection)cool;
 
-                            // commit offline actions
-                            await Task.Factory.StartNew(() => CommitOfflineSync());
+                            // commit offline actions, to their end, before the transfers
+                            await Task.Factory.StartNew(() => CommitOfflineSync()).Unwrap();
 
                             if (sync_up_Downorboth == DAVSyncConstant.SyncDirection.Download)
                             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace MileNor.SyncEngin
@@ -57,6 +58,20 @@ namespace MileNor.SyncEngin
             {
                 MessageBox.Show("This operation not exist.", "RenraRio");
             }
+        }
+        /// <summary>
+        /// Starts a failed operation again after a pause, while it has been restarted fewer than
+        /// RestartLimit times; past that it is killed.
+        /// </summary>
+        public static async void RestartOperation(DAVISyncOperation operation, int restarts)
+        {
+            if (restarts < DAVSyncConstant.RestartLimit)
+            {
+                await Task.Delay(5000);
+                operation.StartOperation();
+            }
+            else
+                operation.KillOperation();
         }
         public static void RemoveAllOperations()
         {

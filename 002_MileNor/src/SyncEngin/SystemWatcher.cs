@@ -299,10 +299,8 @@ namespace MileNor.SyncEngin
                         if (WebRequestClient.CheckNet())
                         {
                             BlockedAction.Add("localcreate:" + e.FullPath);
-                            // The duplicate guard matches CloudCreateFolder operations, not
-                            // uploads, so a second upload for the same path is not blocked by this
-                            // check.
-                            if (!(SyncOperations.SyncOperationList.Any(x => x.OperationTitle.Trim() == e.FullPath.Trim() && x.FileSyncType == DAVSyncConstant.FileSyncType.CloudCreateFolder)))
+                            // An upload already listed for the same path is not started twice.
+                            if (!(SyncOperations.SyncOperationList.Any(x => x.OperationTitle.Trim() == e.FullPath.Trim() && x.FileSyncType == DAVSyncConstant.FileSyncType.Upload)))
                             {
                                 DAVCloudUploadEngin svd = new DAVCloudUploadEngin(new DAVLocalResourceModel(e.FullPath));
                                 SyncOperations.SyncOperationList.Add(svd);
@@ -453,10 +451,8 @@ namespace MileNor.SyncEngin
                             using (SyncDBContext db = new SyncDBContext())
                             {
                                 string InsertedItem = e.FullPath;
-                                // The old path is rebuilt by replacing the new name text. Every
-                                // occurrence is replaced, so a parent folder whose name also
-                                // contains the new name changes as well.
-                                string DeletedItem = InsertedItem.Replace(e.Name, e.OldName);
+                                // The old path is the one the watcher reports.
+                                string DeletedItem = e.OldFullPath;
 
                                 SyncHistory sh = new SyncHistory();
                                 sh.SyncDirection = DAVSyncConstant.SyncDirection.Upload;
@@ -523,7 +519,7 @@ namespace MileNor.SyncEngin
                             using (SyncDBContext db = new SyncDBContext())
                             {
                                 string InsertedItem = e.FullPath;
-                                string DeletedItem = InsertedItem.Replace(e.Name, e.OldName);
+                                string DeletedItem = e.OldFullPath;
 
                                 SyncHistory sh = new SyncHistory();
                                 sh.SyncDirection = DAVSyncConstant.SyncDirection.Upload;
@@ -580,11 +576,10 @@ namespace MileNor.SyncEngin
 
                         using (SyncDBContext db = new SyncDBContext())
                         {
-                            // This condition is true unless both a Failed Upload row and a Failed
-                            // CloudUpdate row already exist for the path, so a single pending row
-                            // does not stop a duplicate.
+                            // A Failed Upload or CloudUpdate row already pending for the path stops
+                            // a duplicate.
                             if (!(db.SyncHistory.Any(
-                                x => x.FilePathByName == e.FullPath && x.SyncState == DAVSyncConstant.SyncOperationState.Failed && x.SyncDirection == DAVSyncConstant.SyncDirection.Upload && x.FileSyncType == DAVSyncConstant.FileSyncType.Upload)) || !(db.SyncHistory.Any(
+                                x => x.FilePathByName == e.FullPath && x.SyncState == DAVSyncConstant.SyncOperationState.Failed && x.SyncDirection == DAVSyncConstant.SyncDirection.Upload && x.FileSyncType == DAVSyncConstant.FileSyncType.Upload)) && !(db.SyncHistory.Any(
                                 x => x.FilePathByName == e.FullPath && x.SyncState == DAVSyncConstant.SyncOperationState.Failed && x.SyncDirection == DAVSyncConstant.SyncDirection.Upload && x.FileSyncType == DAVSyncConstant.FileSyncType.CloudUpdate)))
                             {
                                 SyncHistory sh = new SyncHistory();

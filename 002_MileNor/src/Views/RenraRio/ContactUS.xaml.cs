@@ -118,8 +118,9 @@ namespace MileNor.Views.RenraRio
             }
             catch (Exception ex)
             {
-
-               
+                DataAccess.WebExceptionHandel.AddToLogFile(ex, "BTNSend_Click() event");
+                MessageBox.Show("Message send failure", "RenraRio");
+                BTNSend.IsEnabled = true;
             }
         }
     }

@@ -71,9 +71,12 @@ namespace MileNor.Views.SyncEngin
                 this.Dispatcher.Invoke(() =>
                 {
                     // Rebinds a fresh anonymous projection every second, so progress values shown
-                    // are snapshots and never update in place.
+                    // are snapshots and never update in place. The selected operation is chosen
+                    // again by its id, so Kill still finds it.
+                    var selected = OperationListView.SelectedValue;
                     OperationListView.ItemsSource = SyncOperations.SyncOperationList.Select(x => new { OperationID=x.OperationID, OperationIconPath=x.IconPath, OperationTitle = x.OperationTitle, ProgressBarValue = x.ProgressBarValue, ProgressBarMaximum = x.ProgressBarMaximum });
                     OperationListView.Items.Refresh();
+                    OperationListView.SelectedValue = selected;
                 });
             }
             catch (Exception ex)

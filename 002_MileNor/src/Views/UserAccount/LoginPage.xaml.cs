@@ -91,9 +91,10 @@ namespace MileNor.Views.UserAccount
                 await Task.Factory.StartNew(()=>DataAccess.WebRequestClient.StartSession());
               
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-               
+                DataAccess.WebExceptionHandel.AddToLogFile(ex, "BTNLogin_Click() event");
+                MessageBox.Show("Login failed, try again.", "RenraRio");
             }
         }
 
