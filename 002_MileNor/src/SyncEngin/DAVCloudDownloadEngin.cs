@@ -221,6 +221,8 @@ namespace MileNor.SyncEngin
                 // watcher events for the written file are still suppressed.
                 Task.Delay(15000).Wait();
                 FileOpearationBlockEngin.ClearUploadBlock(FullPath.MapToLocal());
+                // The job has ended, so its history context is released.
+                Dispose();
             }
             catch (Exception ex)
             {
