@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Linq.Expressions;
 using System.ComponentModel.DataAnnotations.Schema;
 using MileNor.SyncEngin;
 
@@ -34,5 +35,14 @@ namespace MileNor.DB
         /// row for the same file.
         /// </summary>
         public string FileID { get; set; }
+
+        /// <summary>
+        /// The rows of the same file as row: those with its FileID, or, when it has none, those
+        /// with no FileID under its path.
+        /// </summary>
+        public static Expression<Func<SyncHistory, bool>> OfSameFile(SyncHistory row)
+        {
+            return x => x.FileID == row.FileID && (row.FileID != null || x.FilePathByName == row.FilePathByName);
+        }
     }
 }

@@ -147,7 +147,7 @@ namespace MileNor.SyncEngin
                         // The SyncOperationState setter does not raise a change notification, so
                         // it is raised here explicitly.
                         OnPropertyChanged("SyncOperationState");
-                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName)));
+                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(SyncHistory.OfSameFile(sh)));
                         await db.SaveChangesAsync();
                         // Setting the backing field skips the change notification for the maximum.
                         // The maximum is already 100 from construction.

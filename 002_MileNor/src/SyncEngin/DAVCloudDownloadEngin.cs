@@ -266,14 +266,9 @@ namespace MileNor.SyncEngin
         {
             try
             {
+                // Each report sets the bar, so the last one fills it.
                 this.ProgressBarMaximum = e.TotalBytes;
                 this.ProgressBarValue = e.Bytes;
-                // The last report sets the bar to full.
-                if (e.TotalBytes == e.Bytes)
-                {
-                    this.ProgressBarMaximum = e.TotalBytes;
-                    this.ProgressBarValue = e.TotalBytes;
-                }
             }
             catch (Exception ex)
             {

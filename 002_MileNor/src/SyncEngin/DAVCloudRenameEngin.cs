@@ -156,7 +156,7 @@ namespace MileNor.SyncEngin
                     // Deletes every row with this FileID, including sh itself, and then adds sh
                     // again marked Done. The result is that only one Done row remains per renamed
                     // file.
-                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName)));
+                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(SyncHistory.OfSameFile(sh)));
                     await db.SaveChangesAsync();
                     sh.SyncState = DAVSyncConstant.SyncOperationState.Done;
                     db.SyncHistory.Add(sh); await db.SaveChangesAsync();

@@ -182,7 +182,7 @@ namespace MileNor.SyncEngin
                                     this.SyncOperationState = DAVSyncConstant.SyncOperationState.Done;
                                     OnPropertyChanged("SyncOperationState");
                                     // history for filter file id
-                                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName)));
+                                    db.SyncHistory.RemoveRange(db.SyncHistory.Where(SyncHistory.OfSameFile(sh)));
                                     await db.SaveChangesAsync();
                                     // history insert
                                     sh.SyncState = DAVSyncConstant.SyncOperationState.Done;
@@ -241,16 +241,9 @@ namespace MileNor.SyncEngin
         {
             try
             {
-                // Each report updates the bar.
+                // Each report updates the bar, so the final one fills it.
                 this.ProgressBarMaximum = e.TotalBytes;
                 this.ProgressBarValue = e.Bytes;
-                // The final report always fills the bar, even when the byte count is not a
-                // multiple of 1000.
-                if (e.TotalBytes == e.Bytes)
-                {
-                    this.ProgressBarMaximum = e.TotalBytes;
-                    this.ProgressBarValue = e.TotalBytes;
-                }
 
             }
             catch (Exception ex)

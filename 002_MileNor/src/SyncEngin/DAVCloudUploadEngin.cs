@@ -204,7 +204,7 @@ namespace MileNor.SyncEngin
                                         // and then this row is re-added as Done, so each file
                                         // keeps a single history entry even if it was renamed in
                                         // between. Without a file number the rows go by this path.
-                                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(x => x.FileID == sh.FileID && (sh.FileID != null || x.FilePathByName == sh.FilePathByName))); await db.SaveChangesAsync();
+                                        db.SyncHistory.RemoveRange(db.SyncHistory.Where(SyncHistory.OfSameFile(sh))); await db.SaveChangesAsync();
                                         sh.SyncState = DAVSyncConstant.SyncOperationState.Done;
                                         db.SyncHistory.Add(sh); await db.SaveChangesAsync();
                                     }
@@ -279,19 +279,14 @@ namespace MileNor.SyncEngin
             try
             {
 
-                // Each report updates the bar; the final report below also guarantees it reaches
-                // full.
+                // Each report updates the bar, so the completion report fills it.
                 ProgressBarMaximum = e.TotalBytes;
 
                 ProgressBarValue = e.Bytes;
 
-                // The completion report always fills the bar, for example 7340 of 7340, even when
-                // the total is not a multiple of 1000.
+                // The completion report also announces the state.
                 if (e.TotalBytes == e.Bytes)
                 {
-                    ProgressBarMaximum = e.TotalBytes;
-
-                    ProgressBarValue = e.TotalBytes;
                                         OnPropertyChanged("SyncOperationState");
 
                 }
