@@ -249,7 +249,7 @@ namespace BelleLia.DataAccess
             string XMLresponse = string.Empty;
             try
             {
-                var request = new Se.Url.UrlBuilder(Properties.Settings.Default.CloudUrl + "/ocs/v2.php/apps/files_sharing/api/v1/shares");
+                var request = new Flurl.Url(Properties.Settings.Default.CloudUrl + "/ocs/v2.php/apps/files_sharing/api/v1/shares");
                 request.SetQueryParam("shareType", ((int)ShareType).ToString());
                 request.SetQueryParam("path", ResourceBaseUriByName);
                 // Blank or whitespace-only values for shareWith and password are left out of the
