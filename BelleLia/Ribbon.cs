@@ -21,7 +21,7 @@ namespace BelleLia
     {
         private IRibbonUI ribbon;
 
-        UserSettings us = new UserSettings();
+        UserSettings userSettings = new UserSettings();
         public Ribbon()
         {
         }
@@ -69,8 +69,8 @@ namespace BelleLia
                 // user has to run the command again after signing in.
                 if (UserSessionINFO.UserINFO == null)
                 {
-                   us.GetSetting("UserName");
-                   us.GetSetting("UserPassword");
+                   userSettings.GetSetting("UserName");
+                   userSettings.GetSetting("UserPassword");
                     ViewNavigation.GetMainEntryWIN.Show();
                     ViewNavigation.GetMainEntryWIN.Start();
                 }
@@ -91,8 +91,8 @@ namespace BelleLia
         {
             try
             {
-                var UserName = us.GetSetting("UserName");
-                var UserPassword = us.GetSetting("UserPassword");
+                userSettings.GetSetting("UserName");
+                userSettings.GetSetting("UserPassword");
                 System.Diagnostics.Process.Start(Properties.Settings.Default.CloudUrl + "/apps/files");
             }
             catch (Exception ex)
@@ -110,8 +110,8 @@ namespace BelleLia
             {
                 if (UserSessionINFO.UserINFO==null)
                 {
-                    var UserName = us.GetSetting("UserName");
-                    var UserPassword = us.GetSetting("UserPassword");
+                    userSettings.GetSetting("UserName");
+                    userSettings.GetSetting("UserPassword");
                     ViewNavigation.GetMainEntryWIN.Show();
                     ViewNavigation.GetMainEntryWIN.Start();
                 }

@@ -55,7 +55,7 @@ namespace BelleLia
             set { View.UploadDownLoad.MainUploadDownloadWIN.SingleInstance = value; }
         }
 
-        public static CheckServerState css = new CheckServerState();
+        public static CheckServerState CheckServerState = new CheckServerState();
 
     }
 }

@@ -46,12 +46,12 @@ namespace BelleLia.DataAccess
                 var resources = new List<ResourceInfo>();
                 // Every property is requested so that the owncloud-namespace fields read by
                 // ToResourceInfo are included.
-                var test = await _dav.ListAsync(ResourcePathUri, WebDavArtifacts.PropFind.CreatePropFindAllProp(), UriKind.Absolute);
-                foreach (WebDavSessionItem WebDavSessionItem in test)
+                var sessionItems = await _dav.ListAsync(ResourcePathUri, WebDavArtifacts.PropFind.CreatePropFindAllProp(), UriKind.Absolute);
+                foreach (WebDavSessionItem sessionItem in sessionItems)
                 {
                     try
                     {
-                        ResourceInfo resource = WebDavSessionItem.ToResourceInfo(ResourcePathUri);
+                        ResourceInfo resource = sessionItem.ToResourceInfo(ResourcePathUri);
                         resources.Add(resource);
                     }
 
@@ -66,8 +66,7 @@ namespace BelleLia.DataAccess
 
                 // Only folders named exactly "OutLook Uploads" sort first; orderby is stable, so
                 // all other items keep the server order.
-                var ReturnedOrderResult = (from r in resources orderby r.IsFolder && r.Name == "OutLook Uploads" descending select r).ToList();
-                return ReturnedOrderResult;
+                return (from r in resources orderby r.IsFolder && r.Name == "OutLook Uploads" descending select r).ToList();
             }
             catch (Exception ex)
             {

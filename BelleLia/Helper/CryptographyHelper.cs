@@ -16,20 +16,20 @@ namespace BelleLia.Helper
                 if (toEncrypt != null)
                 {
                     string Key = "YOUR_ENCRYPTION_KEY";
-                    byte[] inputBytesB = Encoding.UTF8.GetBytes(toEncrypt);
-                    if (inputBytesB.Length != 0)
+                    byte[] inputBytes = Encoding.UTF8.GetBytes(toEncrypt);
+                    if (inputBytes.Length != 0)
                     {
-                        byte[] inputBytesA = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(Key));
+                        byte[] keyBytes = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(Key));
                         //Set Services 
-                        TripleDESCryptoServiceProvider DES = new TripleDESCryptoServiceProvider();
-                        DES.Key = inputBytesA;
-                        DES.Mode = CipherMode.ECB;
-                        DES.Padding = PaddingMode.PKCS7;
+                        TripleDESCryptoServiceProvider tripleDES = new TripleDESCryptoServiceProvider();
+                        tripleDES.Key = keyBytes;
+                        tripleDES.Mode = CipherMode.ECB;
+                        tripleDES.Padding = PaddingMode.PKCS7;
                         //Create encrypted data 
-                        ICryptoTransform cTransform = DES.CreateEncryptor();
-                        byte[] Result = cTransform.TransformFinalBlock(inputBytesB, 0, inputBytesB.Length);
+                        ICryptoTransform cTransform = tripleDES.CreateEncryptor();
+                        byte[] Result = cTransform.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
                         //Clear All resourcr 
-                        DES.Clear();
+                        tripleDES.Clear();
                         return Convert.ToBase64String(Result, 0, Result.Length);
                     }
                     else
@@ -50,25 +50,25 @@ namespace BelleLia.Helper
             try
             {
                 string Key = "YOUR_ENCRYPTION_KEY";
-                byte[] inputBytesA, clearBytes;
-                byte[] inputBytesB = Convert.FromBase64String(cipherString);
+                byte[] keyBytes, clearBytes;
+                byte[] inputBytes = Convert.FromBase64String(cipherString);
 
                 using (MD5CryptoServiceProvider hash = new MD5CryptoServiceProvider())
                 {
-                    inputBytesA = hash.ComputeHash(Encoding.UTF8.GetBytes(Key));
+                    keyBytes = hash.ComputeHash(Encoding.UTF8.GetBytes(Key));
                     hash.Clear();
                 }
 
-                if (inputBytesB.Length != 0)
+                if (inputBytes.Length != 0)
                 {
-                    using (TripleDESCryptoServiceProvider DES = new TripleDESCryptoServiceProvider())
+                    using (TripleDESCryptoServiceProvider tripleDES = new TripleDESCryptoServiceProvider())
                     {
-                        DES.Key = inputBytesA;
-                        DES.Mode = CipherMode.ECB;
-                        DES.Padding = PaddingMode.PKCS7;
-                        ICryptoTransform cTransform = DES.CreateDecryptor();
-                        clearBytes = cTransform.TransformFinalBlock(inputBytesB, 0, inputBytesB.Length);
-                        DES.Clear();
+                        tripleDES.Key = keyBytes;
+                        tripleDES.Mode = CipherMode.ECB;
+                        tripleDES.Padding = PaddingMode.PKCS7;
+                        ICryptoTransform cTransform = tripleDES.CreateDecryptor();
+                        clearBytes = cTransform.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
+                        tripleDES.Clear();
                     }
                     return Encoding.UTF8.GetString(clearBytes);
                 }
@@ -86,8 +86,8 @@ namespace BelleLia.Helper
         {
             try
             {
-                byte[] inputBytesA;
-                byte[] inputBytesB = System.Text.Encoding.UTF8.GetBytes(toEncrypt);
+                byte[] keyBytes;
+                byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(toEncrypt);
 
                 var key = @"YOUR_ENCRYPTION_KEY";
 
@@ -95,22 +95,22 @@ namespace BelleLia.Helper
                 if (useHashing)
                 {
                     MD5CryptoServiceProvider hash = new MD5CryptoServiceProvider();
-                    inputBytesA = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(key));
+                    keyBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(key));
                     hash.Clear();
                 }
                 else
-                    inputBytesA = System.Text.Encoding.UTF8.GetBytes(key);
+                    keyBytes = System.Text.Encoding.UTF8.GetBytes(key);
 
                 // Set protocols 
-                TripleDESCryptoServiceProvider DES = new TripleDESCryptoServiceProvider();
-                DES.Key = inputBytesA;
-                DES.Mode = CipherMode.ECB;
-                DES.Padding = PaddingMode.PKCS7;
+                TripleDESCryptoServiceProvider tripleDES = new TripleDESCryptoServiceProvider();
+                tripleDES.Key = keyBytes;
+                tripleDES.Mode = CipherMode.ECB;
+                tripleDES.Padding = PaddingMode.PKCS7;
 
                 //Create encrypted data 
-                ICryptoTransform cTransform = DES.CreateEncryptor();
-                byte[] Result = cTransform.TransformFinalBlock(inputBytesB, 0, inputBytesB.Length);
-                DES.Clear();
+                ICryptoTransform cTransform = tripleDES.CreateEncryptor();
+                byte[] Result = cTransform.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
+                tripleDES.Clear();
 
                 //Return as base64 
                 return Convert.ToBase64String(Result, 0, Result.Length);
@@ -126,26 +126,26 @@ namespace BelleLia.Helper
         {
             try
             {
-                byte[] inputBytesA;
-                byte[] inputBytesB = Convert.FromBase64String(cipherString);
+                byte[] keyBytes;
+                byte[] inputBytes = Convert.FromBase64String(cipherString);
                 var key =  @"YOUR_ENCRYPTION_KEY";
 
                 if (useHashing)
                 {
                     MD5CryptoServiceProvider hash = new MD5CryptoServiceProvider();
-                    inputBytesA = hash.ComputeHash(Encoding.UTF8.GetBytes(key));
+                    keyBytes = hash.ComputeHash(Encoding.UTF8.GetBytes(key));
                     hash.Clear();
                 }
                 else
-                    inputBytesA = Encoding.UTF8.GetBytes(key);
+                    keyBytes = Encoding.UTF8.GetBytes(key);
 
-                TripleDESCryptoServiceProvider DES = new TripleDESCryptoServiceProvider();
-                DES.Key = inputBytesA;
-                DES.Mode = CipherMode.ECB;
-                DES.Padding = PaddingMode.PKCS7;
-                ICryptoTransform cTransform = DES.CreateDecryptor();
-                byte[] clearBytes = cTransform.TransformFinalBlock(inputBytesB, 0, inputBytesB.Length);
-                DES.Clear();
+                TripleDESCryptoServiceProvider tripleDES = new TripleDESCryptoServiceProvider();
+                tripleDES.Key = keyBytes;
+                tripleDES.Mode = CipherMode.ECB;
+                tripleDES.Padding = PaddingMode.PKCS7;
+                ICryptoTransform cTransform = tripleDES.CreateDecryptor();
+                byte[] clearBytes = cTransform.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
+                tripleDES.Clear();
                 return Encoding.UTF8.GetString(clearBytes);
             }
             catch (Exception ex)

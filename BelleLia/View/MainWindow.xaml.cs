@@ -15,7 +15,7 @@ namespace BelleLia.View
     public partial class MainWindow : Window
     {
 
-        UserSettings us = new UserSettings();
+        UserSettings userSettings = new UserSettings();
         public static MainWindow SingleInstance_;
 
         NotifyIcon notify = new NotifyIcon();
@@ -161,8 +161,8 @@ namespace BelleLia.View
             this.Close();
             ViewNavigation.GetMainWindow = new MainWindow();
             // Credentials and the session are cleared before the sign-in window opens.
-            us.SetSetting("UserName", "");
-            us.SetSetting("UserPassword", "");
+            userSettings.SetSetting("UserName", "");
+            userSettings.SetSetting("UserPassword", "");
             UserSessionINFO.UserINFO = null;
             ViewNavigation.GetMainEntryWIN.Show();
             ViewNavigation.GetMainEntryWIN.Start();

@@ -13,7 +13,7 @@ namespace BelleLia.View.EntryWindows
         /// <summary>
         /// Settings store read on each retry for the saved user name and encrypted password.
         /// </summary>
-        DataAccess.UserSettings us=new DataAccess.UserSettings();
+        DataAccess.UserSettings userSettings=new DataAccess.UserSettings();
         
 
         public CheckServerState()
@@ -42,7 +42,7 @@ namespace BelleLia.View.EntryWindows
 
                 // The delay and the status request run on a pool thread so the UI stays responsive
                 // while the label shows the checking state.
-                Models.ServerStatus ss = await Task.Run(() =>
+                Models.ServerStatus serverStatus = await Task.Run(() =>
                 {
                   
                     
@@ -54,12 +54,12 @@ namespace BelleLia.View.EntryWindows
 
                 // A null status is the only signal of an unreachable server; exceptions go to the
                 // catch below instead.
-                if (ss != null)
+                if (serverStatus != null)
                 {
                  
                     // Auto sign-in is tried only when both saved values are non-blank; otherwise
                     // the sign-in form opens.
-                    if (us.GetSetting("UserName").ToString().Trim() != "" && us.GetSetting("UserPassword").ToString().Trim() != "")
+                    if (userSettings.GetSetting("UserName").Trim() != "" && userSettings.GetSetting("UserPassword").Trim() != "")
                     {
 
                       
@@ -70,7 +70,7 @@ namespace BelleLia.View.EntryWindows
                         });
 
                         //User Is Logged IN
-                        if (await Task.Run(() => DataAccess.WebRequestClient.IsUserLogIN(us.GetSetting("UserName").ToString().Trim(), Helper.CryptographyHelper.Decrypt(us.GetSetting("UserPassword")) ?? "")))
+                        if (await Task.Run(() => DataAccess.WebRequestClient.IsUserLogIN(userSettings.GetSetting("UserName").Trim(), Helper.CryptographyHelper.Decrypt(userSettings.GetSetting("UserPassword")) ?? "")))
                         {
 
                             // Reuses the existing main window instead of creating one, unlike the

@@ -13,15 +13,15 @@ namespace BelleLia.View.EntryWindows
         /// <summary>
         /// Supplies saved credentials to prefill the form.
         /// </summary>
-        DataAccess.UserSettings us = new DataAccess.UserSettings();
+        DataAccess.UserSettings userSettings = new DataAccess.UserSettings();
         
         public LogIN()
         {
             InitializeComponent();
 
-             TXUserName.Text = us.GetSetting("UserName");
+             TXUserName.Text = userSettings.GetSetting("UserName");
             // A password that fails to decrypt comes back null and is shown as empty.
-            TXPassword.Password = Helper.CryptographyHelper.Decrypt(us.GetSetting("UserPassword")) ?? "";
+            TXPassword.Password = Helper.CryptographyHelper.Decrypt(userSettings.GetSetting("UserPassword")) ?? "";
 
         }
 
@@ -43,7 +43,7 @@ namespace BelleLia.View.EntryWindows
         private void TXPassword_KeyDown(object sender, KeyEventArgs e)
         {
             // Return submits the form, the same as clicking Login.
-            if (e.Key == Key.Return && TXPassword.Password.ToString().Trim() != null)
+            if (e.Key == Key.Return && TXPassword.Password.Trim() != null)
             {
                 LogINAction();
             }
@@ -66,7 +66,7 @@ namespace BelleLia.View.EntryWindows
                     MessageBox.Show("Enter User name", "RenraRio");
                     TXUserName.Focus();
                 }
-                else if (TXPassword.Password.ToString().Trim() == "")
+                else if (TXPassword.Password.Trim() == "")
                 {
                     MessageBox.Show("Enter Password", "RenraRio");
                     TXPassword.Focus();

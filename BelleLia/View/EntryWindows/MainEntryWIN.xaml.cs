@@ -35,12 +35,12 @@ namespace BelleLia.View.EntryWindows
             set { SingleInstance_ = value;}
         }
 
-        DataAccess.UserSettings us = new DataAccess.UserSettings();
+        DataAccess.UserSettings userSettings = new DataAccess.UserSettings();
         /// <summary>
         /// The same status control is kept and updated by Start, so its label and button reflect
         /// each step.
         /// </summary>
-        CheckServerState css = new CheckServerState();
+        CheckServerState checkServerState = new CheckServerState();
         DataAccess.WebRequestClient wr =new DataAccess.WebRequestClient();
             
         public MainEntryWIN()
@@ -49,10 +49,9 @@ namespace BelleLia.View.EntryWindows
            
         }
         /// <summary>
-        /// Wired to the button's Click, despite the name; closes the entry window and clears the
-        /// shared reference.
+        /// Closes the entry window and clears the shared reference.
         /// </summary>
-        private void BTNSkip_MouseDoubleClick(object sender, RoutedEventArgs e)
+        private void BTNSkip_Click(object sender, RoutedEventArgs e)
         {
            
                 ViewNavigation.GetMainEntryWIN.Close();
@@ -72,13 +71,13 @@ namespace BelleLia.View.EntryWindows
 
                 this.Dispatcher.Invoke(() =>
                 {
-                    ViewNavigation.MainEntryWindowNavigate(css);
+                    ViewNavigation.MainEntryWindowNavigate(checkServerState);
                 });
               
 
                 // Waits 1 second on a pool thread before the status request, so the status view
                 // shows first.
-                Models.ServerStatus ss = await Task.Run(() =>
+                Models.ServerStatus serverStatus = await Task.Run(() =>
                 {
                     System.Threading.Thread.Sleep(1000);
                     return DataAccess.WebRequestClient.GETServerStatue();
@@ -88,22 +87,22 @@ namespace BelleLia.View.EntryWindows
                
                 // Null status means the server is unreachable, which shows the error and Try
                 // again.
-                if (ss != null)
+                if (serverStatus != null)
                 {
                    
                     // Both saved values must be non-blank before auto sign-in is attempted.
-                    if (us.GetSetting("UserName").ToString().Trim() != "" && us.GetSetting("UserPassword").ToString().Trim() != "")
+                    if (userSettings.GetSetting("UserName").Trim() != "" && userSettings.GetSetting("UserPassword").Trim() != "")
                     {
 
 
 
                         this.Dispatcher.Invoke(() =>
                         {
-                            css.CheckingServerState.Content = "LogIN ....";
+                            checkServerState.CheckingServerState.Content = "LogIN ....";
                         });
 
                         //User Is Logged IN
-                        if (await Task.Run(() => DataAccess.WebRequestClient.IsUserLogIN(us.GetSetting("UserName").ToString().Trim(), Helper.CryptographyHelper.Decrypt(us.GetSetting("UserPassword")) ?? "")))
+                        if (await Task.Run(() => DataAccess.WebRequestClient.IsUserLogIN(userSettings.GetSetting("UserName").Trim(), Helper.CryptographyHelper.Decrypt(userSettings.GetSetting("UserPassword")) ?? "")))
                         {
 
                             // Switching windows and updating quota must run on the UI thread,
@@ -145,9 +144,9 @@ namespace BelleLia.View.EntryWindows
                     this.Dispatcher.Invoke(() =>
                     {
                         //Check Server State Failed
-                        css.CheckingServerState.Content = "Connection to server is failed , try again";
-                        css.CheckingServerState.Foreground =Brushes.Red;
-                        css.BTNTryAgain.Visibility = Visibility.Visible;
+                        checkServerState.CheckingServerState.Content = "Connection to server is failed , try again";
+                        checkServerState.CheckingServerState.Foreground =Brushes.Red;
+                        checkServerState.BTNTryAgain.Visibility = Visibility.Visible;
                     });
                 }
             }
@@ -155,7 +154,7 @@ namespace BelleLia.View.EntryWindows
             {
                 // Failures are logged, and the status view offers Try again.
                 DataAccess.WebExceptionHandel.AddToLogFile(Ex, "Start() func ");
-                this.Dispatcher.Invoke(() => { css.CheckingServerState.Content = "Connection to server is failed , try again"; css.BTNTryAgain.Visibility = Visibility.Visible; });
+                this.Dispatcher.Invoke(() => { checkServerState.CheckingServerState.Content = "Connection to server is failed , try again"; checkServerState.BTNTryAgain.Visibility = Visibility.Visible; });
             }
         }
        

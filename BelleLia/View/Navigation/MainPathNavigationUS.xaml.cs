@@ -99,17 +99,17 @@ namespace BelleLia.View.Navigation
                 WebExceptionHandel.AddToLogFile(ex, "MainPathNavigationUS / LoadResources");
             }
         }
-        private void NavigationListView_MouseDoubleClick_1(object sender, MouseButtonEventArgs e)
+        private void NavigationListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             try
             {
                 // Only a single selected folder is opened; files and multi-selections are ignored.
                 if(NavigationListView.SelectedItems.Count == 1)
                 {
-                    ResourceInfo BTNTag = (ResourceInfo)NavigationListView.SelectedItem;
-                    if (BTNTag.IsFolder == true)
+                    ResourceInfo selectedItem = (ResourceInfo)NavigationListView.SelectedItem;
+                    if (selectedItem.IsFolder == true)
                     {
-                        LoadResources(BTNTag.ResourceBaseUri+ "/" +BTNTag.Name, BTNTag.Name);
+                        LoadResources(selectedItem.ResourceBaseUri+ "/" +selectedItem.Name, selectedItem.Name);
                     }
                 }
             }
@@ -154,7 +154,7 @@ namespace BelleLia.View.Navigation
                                     {
                                         // Each file gets its own try so one failing entry does not
                                         // stop the rest from being queued.
-                                        ViewNavigation.GetUploadDownloadWIN.UploadDownloadListView.Items.Add(new View.UploadDownLoad.FileDownLoadUC(i.ResourceBaseUri + "/" + i.Name, dialog.SelectedPath.ToString() + "/" + i.Name,i.Name));
+                                        ViewNavigation.GetUploadDownloadWIN.UploadDownloadListView.Items.Add(new View.UploadDownLoad.FileDownLoadUC(i.ResourceBaseUri + "/" + i.Name, dialog.SelectedPath + "/" + i.Name,i.Name));
                                     }
                                     catch(Exception ex)
                                     {
@@ -233,7 +233,7 @@ namespace BelleLia.View.Navigation
                     // shows as 15 characters.
                     if (NameSide.Count() > 13)
                     {
-                        TXSharedItemName.Content = NameSide.Substring(0, 12).ToString() + "...";
+                        TXSharedItemName.Content = NameSide.Substring(0, 12) + "...";
                     }
                     else
                     {

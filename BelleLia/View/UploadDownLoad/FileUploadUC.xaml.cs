@@ -27,7 +27,7 @@ namespace BelleLia.View.UploadDownLoad
     public partial class FileUploadUC : System.Windows.Controls.UserControl
     {
         public Stream stream;
-        DecaWebDAVClient dc = new DecaWebDAVClient();
+        DecaWebDAVClient DavClient = new DecaWebDAVClient();
         
         OcsPermission SharePermission_;
         string TXSharePassword_;
@@ -53,7 +53,7 @@ namespace BelleLia.View.UploadDownLoad
                                              select item).ToList();
 
             // Default password: the first 8 characters of a new GUID string, e.g. "3f2a9c1b".
-            TXSharePassword.Text = Guid.NewGuid().ToString().Substring(0, 8).ToString();
+            TXSharePassword.Text = Guid.NewGuid().ToString().Substring(0, 8);
             COMSharePermission.SelectedValue = OcsPermission.All;
             Upload();
         }
@@ -71,7 +71,7 @@ namespace BelleLia.View.UploadDownLoad
             {
                 BTNRetryUpload.Visibility = Visibility.Hidden;
                 UploadProgressView.Value = 0;
-                if (!await dc.Exists(WebDavResourceBasePath)) { await dc.CreateDirectory(WebDavResourceBasePath); }
+                if (!await DavClient.Exists(WebDavResourceBasePath)) { await DavClient.CreateDirectory(WebDavResourceBasePath); }
                 HttpMessageHandler httpMessageHandler = new HttpClientHandler { Credentials = Credentials.GetNetworkCredential() };
                 using (WebDavSession webDavSession = new WebDavSession(Properties.Settings.Default.CloudUrl + "/remote.php/webdav", httpMessageHandler, true))
                 {
@@ -119,9 +119,6 @@ namespace BelleLia.View.UploadDownLoad
                 {
                     if (ViewNavigation.GetUploadDownloadWIN.CHAutoCreateShareLink.IsChecked == true)
                     {
-                        this.Dispatcher.Invoke(() =>
-                        {
-                        });
                         //Create Share .
                         await Task.Factory.StartNew(() =>
                         {
