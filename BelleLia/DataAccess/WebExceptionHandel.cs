@@ -34,7 +34,6 @@ namespace BelleLia.DataAccess
             if (HttpWebResponseEX.StatusCode == HttpStatusCode.Unauthorized) return "username and password is not invalid";
             if (HttpWebResponseEX.StatusCode == HttpStatusCode.Unauthorized) return "Requested resource requires authentication.";
             if (HttpWebResponseEX.StatusCode == HttpStatusCode.BadRequest) return "The request could not be understood by the server.";
-            if (HttpWebResponseEX.StatusCode == HttpStatusCode.BadRequest) return "The request could not be understood by the server.";
             if (HttpWebResponseEX.StatusCode == HttpStatusCode.Gone) return "Requested resource is no longer available.";
             if (HttpWebResponseEX.StatusCode == HttpStatusCode.NoContent) return "The requeste has been successfully proccessed and the response is blank.";
             if (HttpWebResponseEX.StatusCode == HttpStatusCode.ServiceUnavailable) return "The server is unavailable, usually due to high load or maintenance.";

@@ -92,7 +92,7 @@ namespace BelleLia.DataAccess
                         {
                             // The success body is parsed as JSON, while the error body below is
                             // parsed as XML.
-                            return await Task.FromResult(Newtonsoft.Json.JsonConvert.DeserializeObject<ServerStatus>(XMLresponse));
+                            return Newtonsoft.Json.JsonConvert.DeserializeObject<ServerStatus>(XMLresponse);
                         }
                         catch (Exception ex)
                         {
@@ -106,7 +106,6 @@ namespace BelleLia.DataAccess
             catch (WebException ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "GETServerStatue() func ");
-                var errorResponse = string.Empty;
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
                    
@@ -118,7 +117,7 @@ namespace BelleLia.DataAccess
                     using (var sr = new StreamReader(response.GetResponseStream()))
                     {
                         XMLresponse = sr.ReadToEnd();
-                        return await Task.FromResult(XMLConverter.DeserializeFromString<ServerStatus>(XMLresponse));
+                        return XMLConverter.DeserializeFromString<ServerStatus>(XMLresponse);
                     }
                 }
                 else
@@ -143,7 +142,6 @@ namespace BelleLia.DataAccess
         /// </summary>
         public static async Task<Models.UserINFO.Ocs> GETUserINFO(string UserNAme, string UserPassword)
         {
-            var OcsObj = new Models.UserINFO.Ocs();
             string XMLresponse = string.Empty;
             try
             {
@@ -174,9 +172,7 @@ namespace BelleLia.DataAccess
                         }
                         try
                         {
-                            // Task.FromResult only wraps the already completed result; nothing
-                            // runs asynchronously here.
-                            return await Task.FromResult(XMLConverter.DeserializeFromString<Models.UserINFO.Ocs>(XMLresponse));
+                            return XMLConverter.DeserializeFromString<Models.UserINFO.Ocs>(XMLresponse);
                         }
                         catch
                         {
@@ -189,7 +185,6 @@ namespace BelleLia.DataAccess
             catch (WebException ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "GETUserINFO() func ");
-                var errorResponse = string.Empty;
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
                     System.Diagnostics.Trace.WriteLine("GET User INFO **********************************");
@@ -200,7 +195,7 @@ namespace BelleLia.DataAccess
                     using (var sr = new StreamReader(response.GetResponseStream()))
                     {
                         XMLresponse = sr.ReadToEnd();
-                        return await Task.FromResult(XMLConverter.DeserializeFromString<Models.UserINFO.Ocs>(XMLresponse));
+                        return XMLConverter.DeserializeFromString<Models.UserINFO.Ocs>(XMLresponse);
                     }
                 }
 
@@ -306,7 +301,6 @@ namespace BelleLia.DataAccess
             catch (WebException ex)
             {
                 WebExceptionHandel.AddToLogFile(ex, "CreateNewShare() func ");
-                var errorResponse = string.Empty;
                 OcsObj = null;
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {

@@ -23,18 +23,18 @@ namespace BelleLia.Helper
             Models.ResourceInfo resource = new Models.ResourceInfo();
 
             //item is a folder
-            resource.IsFolder = item.IsFolder == null ? false : (bool)item.IsFolder;
+            resource.IsFolder = item.IsFolder ?? false;
             // A folder gets the type "dav/directory"; a file keeps its own content type.
             resource.ContentType = resource.IsFolder ? "dav/directory" : item.ContentType;
             //tme of creation 
-            resource.Created = item.CreationDate == null ? DateTime.MinValue : (DateTime)item.CreationDate;
+            resource.Created = item.CreationDate ?? DateTime.MinValue;
             resource.ETag = item.ETag;
-            resource.LastModified = item.LastModified == null ? DateTime.MinValue : (DateTime)item.LastModified;
+            resource.LastModified = item.LastModified ?? DateTime.MinValue;
             resource.Name = item.Name;
-            resource.QuotaAvailable = item.QuotaAvailableBytes == null ? 0 : (long)item.QuotaAvailableBytes;
-            resource.QuotaUsed = item.QuotaUsedBytes == null ? 0 : (long)item.QuotaUsedBytes;
+            resource.QuotaAvailable = item.QuotaAvailableBytes ?? 0;
+            resource.QuotaUsed = item.QuotaUsedBytes ?? 0;
             //item file size
-            resource.Size = item.ContentLength != null && item.ContentLength != 0 ? (long)item.ContentLength : item.QuotaUsedBytes == null ? 0 : (long)item.QuotaUsedBytes;
+            resource.Size = item.ContentLength != null && item.ContentLength != 0 ? (long)item.ContentLength : item.QuotaUsedBytes ?? 0;
             //resource HREF
             resource.ResourceBaseUri = ResourceBaseUri;
 
@@ -92,7 +92,7 @@ namespace BelleLia.Helper
                 {
                     string favoriteString = additionalProperty[key];
                     // Only the exact string "1" counts as favorite.
-                    resource.IsFavorite = string.IsNullOrEmpty(favoriteString) ? false : string.CompareOrdinal(favoriteString, "1") == 0 ? true : false;
+                    resource.IsFavorite = string.IsNullOrEmpty(favoriteString) ? false : string.CompareOrdinal(favoriteString, "1") == 0;
                 }
 
                 ////File id
@@ -109,7 +109,7 @@ namespace BelleLia.Helper
                 if (additionalProperty.ContainsKey(key))
                 {
                     string hasPreviewString = additionalProperty[key];
-                    resource.HasPreview = string.IsNullOrEmpty(hasPreviewString) ? false : string.CompareOrdinal(hasPreviewString, "1") == 0 ? true : false;
+                    resource.HasPreview = string.IsNullOrEmpty(hasPreviewString) ? false : string.CompareOrdinal(hasPreviewString, "1") == 0;
                 }
 
                 ////Id

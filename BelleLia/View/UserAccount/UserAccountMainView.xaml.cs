@@ -21,10 +21,9 @@ namespace BelleLia.View.UserAccount
             try
             {
                 var userImage = await WebRequestClient.GetUserImageAsync(100);
-                var img = userImage;
 
                 // The await resumes on the UI thread, so this Invoke runs at once.
-                this.Dispatcher.Invoke(() => { UserProfileImage.Source = img; });
+                this.Dispatcher.Invoke(() => { UserProfileImage.Source = userImage; });
             }
             catch (Exception ex)
             {
