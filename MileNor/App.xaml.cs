@@ -298,10 +298,10 @@ namespace MileNor
         {
             try
             {
-                using (var _DbContext = new SyncDBContext())
+                using (var db = new SyncDBContext())
                 {
-                    _DbContext.SyncHistory.RemoveRange(_DbContext.SyncHistory);
-                    _DbContext.SaveChanges();
+                    db.SyncHistory.RemoveRange(db.SyncHistory);
+                    db.SaveChanges();
                 }
             }
             catch (Exception ex)

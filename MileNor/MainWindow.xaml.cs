@@ -147,9 +147,9 @@ namespace MileNor
 
         private void BTNSettings_Click(object sender, RoutedEventArgs e)
         {
-            UserSetting User_Settings = new UserSetting();
+            UserSetting userSettingWindow = new UserSetting();
 
-            User_Settings.ShowDialog();
+            userSettingWindow.ShowDialog();
         }
 
         /// <summary>
@@ -258,9 +258,9 @@ namespace MileNor
                     {
                         System.Windows.MessageBox.Show("Create settings", "RenraRio");
 
-                        UserSetting User_Settings = new UserSetting();
+                        UserSetting userSettingWindow = new UserSetting();
 
-                        User_Settings.ShowDialog();
+                        userSettingWindow.ShowDialog();
                         return;
                     }
 

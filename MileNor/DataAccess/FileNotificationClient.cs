@@ -105,7 +105,7 @@ namespace MileNor.DataAccess
 
                         List<NotiSyncHistory> NotiList = JsonConvert.DeserializeObject<List<NotiSyncHistory>>(NotiJson);
 
-                        foreach (NotiSyncHistory not in NotiList)
+                        foreach (NotiSyncHistory notification in NotiList)
                         {
                             try
                             {
@@ -116,14 +116,14 @@ namespace MileNor.DataAccess
                                 {
 
 
-                                    string LocalPath = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FilePathByName).Replace(@"\\", @"\");
+                                    string LocalPath = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FilePathByName).Replace(@"\\", @"\");
 
                                     if (!IsInsideSyncFolder(LocalPath))
                                     {
                                         return;
                                     }
 
-                                    if (not.FileSyncType == NotiFileSyncType.Deleted)
+                                    if (notification.FileSyncType == NotiFileSyncType.Deleted)
                                     {
                                         try
                                         {
@@ -158,16 +158,16 @@ namespace MileNor.DataAccess
                                         catch (Exception EX)
                                         {
 
-                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / not.FileSyncType == NotiFileSyncType.Deleted");
+                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / notification.FileSyncType == NotiFileSyncType.Deleted");
                                         }
                                     }
-                                    else if (not.FileSyncType == NotiFileSyncType.Renamed)
+                                    else if (notification.FileSyncType == NotiFileSyncType.Renamed)
                                     {
                                         try
                                         {
 
-                                            string OldPath = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName).Replace(@"\\", @"\");
-                                            if (!IsInsideSyncFolder(OldPath) || !IsInsideSyncFolder(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName)))
+                                            string OldPath = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName).Replace(@"\\", @"\");
+                                            if (!IsInsideSyncFolder(OldPath) || !IsInsideSyncFolder(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName)))
                                             {
                                                 return;
                                             }
@@ -179,21 +179,21 @@ namespace MileNor.DataAccess
                                             {
                                                 if (System.IO.File.Exists(OldPath))
                                                 {
-                                                    FileOpearationBlockEngin.BlockRename(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName));
-                                                    System.IO.File.Move(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName), LocalPath);
+                                                    FileOpearationBlockEngin.BlockRename(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName));
+                                                    System.IO.File.Move(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName), LocalPath);
                                                 }
                                             }
                                         }
                                         catch (Exception EX)
                                         {
 
-                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / not.FileSyncType == NotiFileSyncType.Renamed");
+                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / notification.FileSyncType == NotiFileSyncType.Renamed");
                                         }
 
 
                                     }
 
-                                    else if (not.FileSyncType == NotiFileSyncType.Created)
+                                    else if (notification.FileSyncType == NotiFileSyncType.Created)
                                     {
                                         try
                                         {
@@ -230,11 +230,11 @@ namespace MileNor.DataAccess
                                         catch (Exception EX)
                                         {
 
-                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / not.FileSyncType == NotiFileSyncType.Created");
+                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / notification.FileSyncType == NotiFileSyncType.Created");
                                         }
                                     }
 
-                                    else if (not.FileSyncType == NotiFileSyncType.Changed)
+                                    else if (notification.FileSyncType == NotiFileSyncType.Changed)
                                     {
                                         try
                                         {
@@ -254,42 +254,42 @@ namespace MileNor.DataAccess
                                         catch (Exception EX)
                                         {
 
-                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / not.FileSyncType == NotiFileSyncType.Changed");
+                                            DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / notification.FileSyncType == NotiFileSyncType.Changed");
                                         }
 
                                     }
 
 
-                                    else if (not.FileSyncType == NotiFileSyncType.Moved)
+                                    else if (notification.FileSyncType == NotiFileSyncType.Moved)
                                     {
 
 
                                         if (!SystemWatcher.ISFolder(LocalPath))
                                         {
 
-                                            string OldFile = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName);
+                                            string OldFile = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName);
 
                                             if (IsInsideSyncFolder(OldFile) && System.IO.File.Exists(OldFile))
                                             {
-                                                System.IO.File.Move(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName), LocalPath);
+                                                System.IO.File.Move(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName), LocalPath);
                                             }
                                         }
 
 
                                     }
 
-                                    else if (not.FileSyncType == NotiFileSyncType.Copied)
+                                    else if (notification.FileSyncType == NotiFileSyncType.Copied)
                                     {
 
 
                                         if (!SystemWatcher.ISFolder(LocalPath))
                                         {
 
-                                            string OldFile = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName);
+                                            string OldFile = MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName);
 
                                             if (IsInsideSyncFolder(OldFile) && System.IO.File.Exists(OldFile))
                                             {
-                                                System.IO.File.Copy(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(not.FileOldPathByName), LocalPath);
+                                                System.IO.File.Copy(MileNor.SyncEngin.DAVMappingExtensions.MapToLocal(notification.FileOldPathByName), LocalPath);
                                             }
                                         }
                                     }
@@ -299,7 +299,7 @@ namespace MileNor.DataAccess
                             catch (Exception EX)
                             {
 
-                                DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / foreach (NotiSyncHistory not in NotiList)");
+                                DataAccess.WebExceptionHandel.AddToLogFile(EX, "StartConnection() func at FileNotificationHub / foreach (NotiSyncHistory notification in NotiList)");
                             }
 
 

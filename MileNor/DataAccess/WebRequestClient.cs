@@ -144,9 +144,9 @@ namespace MileNor.DataAccess
 
                     Trace.WriteLine(WebExceptionHandel.HandelProtocolError(((HttpWebResponse)ex.Response)));
 
-                    using (HttpWebResponse msg = (HttpWebResponse)ex.Response)
+                    using (HttpWebResponse errorResponse = (HttpWebResponse)ex.Response)
 
-                    using (StreamReader sr = new StreamReader(msg.GetResponseStream()))
+                    using (StreamReader sr = new StreamReader(errorResponse.GetResponseStream()))
                     {
 
                         // server response(data) (maybe it's give reson about failed request) :for example WebDAV ACCESS  diend
@@ -259,9 +259,9 @@ namespace MileNor.DataAccess
 
                     WebExceptionHandel.HandelProtocolError(((HttpWebResponse)ex.Response));
 
-                    using (HttpWebResponse msg = (HttpWebResponse)ex.Response)
+                    using (HttpWebResponse errorResponse = (HttpWebResponse)ex.Response)
 
-                    using (StreamReader sr = new StreamReader(msg.GetResponseStream()))
+                    using (StreamReader sr = new StreamReader(errorResponse.GetResponseStream()))
                     {
 
                         // server response(data) (maybe it's give reson about failed request) :for example WebDAV ACCESS  diend
@@ -531,14 +531,14 @@ namespace MileNor.DataAccess
 
 
 
-                                        UserSetting MyInstance = new UserSetting();
-                                        MyInstance.ShowDialog();
+                                        UserSetting userSettingWindow = new UserSetting();
+                                        userSettingWindow.ShowDialog();
 
 
 
                                         // Cancelling the dialog goes back to the login page
                                         // without starting sync.
-                                        if (MyInstance.DialogResult == true)
+                                        if (userSettingWindow.DialogResult == true)
                                         {
 
 

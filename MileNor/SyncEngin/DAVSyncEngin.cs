@@ -26,7 +26,7 @@ namespace MileNor.SyncEngin
         {
             // async void means an exception escaping here cannot be observed by the caller.
             // SyncScheduleStart catches and logs its own errors.
-            await SyncScheduleStart(); ;
+            await SyncScheduleStart();
         }
         /// <summary>
         /// Download data form root dir
@@ -63,7 +63,7 @@ namespace MileNor.SyncEngin
                                    String folder_ = file.Uri.ToString().MapToLocal();
                                    if (!Directory.Exists(folder_))
                                    {
-                                       DirectoryInfo r = Directory.CreateDirectory(folder_);
+                                       Directory.CreateDirectory(folder_);
                                    }
                                    #endregion
 
@@ -831,27 +831,27 @@ namespace MileNor.SyncEngin
                         if (WebRequestClient.CheckNet())
                         {
                             // get Sync Direction
-                            string str = MileNor.DataAccess.UserSettings.GetSetting("SyncDirection").Trim(); ;
+                            string syncDirectionSetting = MileNor.DataAccess.UserSettings.GetSetting("SyncDirection").Trim();
                             // An empty SyncDirection setting falls back to "1". Any other text
                             // that is not an integer skips this tick.
-                            if (!int.TryParse(str == "" ? "1" : str, out int cool)) return;
+                            if (!int.TryParse(syncDirectionSetting == "" ? "1" : syncDirectionSetting, out int syncDirectionValue)) return;
                             // The integer is cast to the enum without a range check. A value that
                             // matches none of Download, Upload or Merge skips every branch below,
                             // so only the offline commit runs on that tick.
-                            var sync_up_Downorboth = (DAVSyncConstant.SyncDirection)cool;
+                            var syncDirection = (DAVSyncConstant.SyncDirection)syncDirectionValue;
 
                             // commit offline actions, to their end, before the transfers
                             await Task.Factory.StartNew(() => CommitOfflineSync()).Unwrap();
 
-                            if (sync_up_Downorboth == DAVSyncConstant.SyncDirection.Download)
+                            if (syncDirection == DAVSyncConstant.SyncDirection.Download)
                             {
                                 await Task.Factory.StartNew(() => DownLoadCloud());
                             }
-                            else if (sync_up_Downorboth == DAVSyncConstant.SyncDirection.Upload)
+                            else if (syncDirection == DAVSyncConstant.SyncDirection.Upload)
                             {
                                 await Task.Factory.StartNew(() => UploadLocal());
                             }
-                            else if (sync_up_Downorboth == DAVSyncConstant.SyncDirection.Merge)
+                            else if (syncDirection == DAVSyncConstant.SyncDirection.Merge)
                             {
                                 // start parrell download
                                 await Task.Factory.StartNew(() => DownLoadCloud());

@@ -100,15 +100,15 @@ namespace MileNor.SyncEngin
                         var fileInfo = new BY_HANDLE_FILE_INFORMATION();
 
                         //Get file handler
-                        var F = new FileInfo(FilePath);
+                        var file = new FileInfo(FilePath);
                         // Sharing ReadWrite lets the handle open even while another process has
                         // the file open for writing, which a plain Read share would refuse.
-                        using (FileStream H = F.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        using (FileStream fileStream = file.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             // The return value is not checked; on failure the structure stays
                             // zeroed and the computed number is 0.
-                            GetFileInformationByHandle(H.Handle, out fileInfo);
-                            H.Close();
+                            GetFileInformationByHandle(fileStream.Handle, out fileInfo);
+                            fileStream.Close();
                         }
 
                         //File unique ID                         

@@ -15,12 +15,12 @@ namespace MileNor.Views.RenraRioAssistant
         {
             this.InitializeComponent();
             SingleInstance = this;
-            PromptStyle pS=new PromptStyle();
-            pS.Volume = PromptVolume.Soft;
-            pS.Rate = PromptRate.Medium;
+            PromptStyle promptStyle=new PromptStyle();
+            promptStyle.Volume = PromptVolume.Soft;
+            promptStyle.Rate = PromptRate.Medium;
             // The voice is chosen before the prompt is built and spoken, so the greeting uses it.
             Speaker.speechSynthesizer.SelectVoiceByHints(VoiceGender.Female,VoiceAge.Child);
-            Speaker.AddStyle(Speaker.GetBuilder, pS).AddText("Hello renraRio users").AddText(", we're ready to Optimizes Your Business.").AddText(",would you start to sync cloud now ?").EndStyle();
+            Speaker.AddStyle(Speaker.GetBuilder, promptStyle).AddText("Hello renraRio users").AddText(", we're ready to Optimizes Your Business.").AddText(",would you start to sync cloud now ?").EndStyle();
             // Speaks during construction, so every new face greets the user.
             Speaker.Speak();
         }

@@ -59,10 +59,10 @@ namespace MileNor.Views.SyncEngin
         {
             // System.Timers.Timer raises Elapsed on a pool thread. That is why the handler
             // marshals onto the Dispatcher. The timer is started each time the grid loads.
-            Timer T = new Timer();
-            T.Elapsed += iterateSecondsElapsed;
-            T.Interval = 1000; // 1 Seconds
-            T.Start();
+            Timer timer = new Timer();
+            timer.Elapsed += iterateSecondsElapsed;
+            timer.Interval = 1000; // 1 Seconds
+            timer.Start();
         }
         private void iterateSecondsElapsed(object sender, ElapsedEventArgs e)
         {
@@ -98,12 +98,11 @@ namespace MileNor.Views.SyncEngin
                         Guid id = ((dynamic)OperationListView.SelectedItem).OperationID;
                         // First() throws when no operation matches. The outer catch then logs the
                         // exception.
-                        DAVISyncOperation dAVISyncOperation =  SyncOperations.SyncOperationList.Where(x=>x.OperationID == (Guid)id).First();
-                        if (dAVISyncOperation != null)
+                        DAVISyncOperation operation =  SyncOperations.SyncOperationList.Where(x=>x.OperationID == id).First();
+                        if (operation != null)
                         {
-                            dAVISyncOperation.KillOperation();
-                            SyncOperations.SyncOperationList.Remove(dAVISyncOperation);
-                            dAVISyncOperation = null;
+                            operation.KillOperation();
+                            SyncOperations.SyncOperationList.Remove(operation);
                         }
                     }
                 });
@@ -138,7 +137,6 @@ namespace MileNor.Views.SyncEngin
                 {
                     t.KillOperation();
                     SyncOperations.SyncOperationList.Remove(t);
-                    t = null; 
                 });
             }
             catch (Exception ex)
@@ -147,7 +145,7 @@ namespace MileNor.Views.SyncEngin
             }
         }
 
-        private async void BTN_BTN_RestartSync_Click(object sender, RoutedEventArgs e)
+        private async void BTN_RestartSync_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -157,12 +155,12 @@ namespace MileNor.Views.SyncEngin
                 }
                 catch (Exception ex)
                 {
-                    DataAccess.WebExceptionHandel.AddToLogFile(ex, "BTN_BTN_RestartSync_Click() event");
+                    DataAccess.WebExceptionHandel.AddToLogFile(ex, "BTN_RestartSync_Click() event");
                 }
             }
             catch (Exception ex)
             {
-                DataAccess.WebExceptionHandel.AddToLogFile(ex, "BTN_BTN_RestartSync_Click event ");
+                DataAccess.WebExceptionHandel.AddToLogFile(ex, "BTN_RestartSync_Click event ");
             }
         }
     }

@@ -24,8 +24,8 @@ namespace MileNor.Views.UserSettingPackage
             {
                 // An empty stored direction falls back to "1", which is then cast to the enum.
                 // Non-numeric text throws and is logged, and no radio button is checked.
-                string S = DataAccess.UserSettings.GetSetting("SyncDirection").Trim();
-                DAVSyncConstant.SyncDirection syncDirection = (DAVSyncConstant.SyncDirection)int.Parse(S == "" ? "1" : S);
+                string syncDirectionSetting = DataAccess.UserSettings.GetSetting("SyncDirection").Trim();
+                DAVSyncConstant.SyncDirection syncDirection = (DAVSyncConstant.SyncDirection)int.Parse(syncDirectionSetting == "" ? "1" : syncDirectionSetting);
                 if (syncDirection == DAVSyncConstant.SyncDirection.Upload)
                     SDUpload.IsChecked = true;
                 else if (syncDirection == DAVSyncConstant.SyncDirection.Download)
@@ -42,9 +42,8 @@ namespace MileNor.Views.UserSettingPackage
             {
                 // Empty falls back to 30 minutes. The slider's range of 1 to 120 limits what is
                 // shown, so a stored 500 displays as 120.
-                string S = DataAccess.UserSettings.GetSetting("CheckSyncEveryMinutes").Trim();
-                int s = int.Parse(S == "" ? "30" : S);
-                SLCheckSyncEvery.Value = s;
+                string checkSyncEveryMinutes = DataAccess.UserSettings.GetSetting("CheckSyncEveryMinutes").Trim();
+                SLCheckSyncEvery.Value = int.Parse(checkSyncEveryMinutes == "" ? "30" : checkSyncEveryMinutes);
             }
             catch (Exception ex)
             {
