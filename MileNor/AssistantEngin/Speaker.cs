@@ -81,8 +81,7 @@ namespace MileNor.AssistantEngin
 
             // Speaks only when the setting is "true" in any case after trimming; any other value
             // stays silent. A missing setting would throw on Trim.
-            if (Convert.ToBoolean(UserSettings.GetSetting("CHActivatePersonalAssistant").Trim().ToLower() == "true" ?"true"
-            : "false"))
+            if (UserSettings.GetSetting("CHActivatePersonalAssistant").Trim().ToLower() == "true")
                 speechSynthesizer.SpeakAsync(promptBuilder);
         }
 

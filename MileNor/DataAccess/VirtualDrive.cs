@@ -117,7 +117,7 @@ namespace MileNor.DataAccess
         {
             DeleteAllDrive();
 
-            List<string> DrivesNames = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray().Where(s => !DriveInfo.GetDrives().Select(x => x.Name.Substring(0, 1).ToUpper().ToString()).ToList().Contains(s.ToString().ToUpper())).Select(s => s.ToString().ToUpper()).ToList();
+            List<string> DrivesNames = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray().Where(s => !DriveInfo.GetDrives().Select(x => x.Name.Substring(0, 1).ToUpper()).ToList().Contains(s.ToString().ToUpper())).Select(s => s.ToString().ToUpper()).ToList();
             return DrivesNames;
 
         }

@@ -242,7 +242,6 @@ namespace MileNor.SyncEngin
                     // Setting the field to null makes a second KillOperation call skip the stream.
                     stream = null;
                 }
-                Task.Delay(5000);
                 SyncOperations.SyncOperationList.Remove(this);
             }
             catch (Exception ex)

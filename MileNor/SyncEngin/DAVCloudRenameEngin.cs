@@ -180,8 +180,6 @@ namespace MileNor.SyncEngin
         {
             try
             {
-
-                Task.Delay(5000);
                 SyncOperations.SyncOperationList.Remove(this);
             }
             catch (Exception ex)

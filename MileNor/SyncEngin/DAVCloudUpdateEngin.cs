@@ -263,9 +263,6 @@ namespace MileNor.SyncEngin
                         stream.Dispose();
                         stream.Close();
                     }
-                    // This delay is neither awaited nor waited on, so removal from the list
-                    // happens at once.
-                    Task.Delay(5000);
                     SyncOperations.SyncOperationList.Remove(this);
                 }
                 catch (Exception ex)

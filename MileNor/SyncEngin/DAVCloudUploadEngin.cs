@@ -195,7 +195,7 @@ namespace MileNor.SyncEngin
                                 {
                                       SystemWatcher.BlockedAction.Add(LocalResource.LocalPath);
                                 }
-                            if (await webDavSession.UploadFileWithProgressAsync(LocalResource.VirtualCloudPath, stream, MimeTypeMap.GetMimeType(Path.GetExtension(LocalResource.LocalPath)), webDavProgress, new CancellationToken() { }))
+                            if (await webDavSession.UploadFileWithProgressAsync(LocalResource.VirtualCloudPath, stream, MimeTypeMap.GetMimeType(Path.GetExtension(LocalResource.LocalPath)), webDavProgress, CancellationToken.None))
                                 {
 
                                         SyncOperationState = DAVSyncConstant.SyncOperationState.Done;
@@ -318,7 +318,6 @@ namespace MileNor.SyncEngin
                     stream = null;
                 }
                
-                Task.Delay(5000);
                 // Removing the engine from the shared list drops it from the visible operations,
                 // and this runs on success too, through the cleanup in StartOperation.
                 SyncOperations.SyncOperationList.Remove(this);

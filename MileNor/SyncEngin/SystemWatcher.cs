@@ -69,9 +69,6 @@ namespace MileNor.SyncEngin
                     // in between have no subscriber.
                     watcher.EnableRaisingEvents = true;
                     watcher.Created += OnCreated;
-                    // The returned task is not awaited, so this line adds no delay between the
-                    // subscriptions.
-                    Task.Delay(1000);
                     watcher.Deleted += OnDeleted;
                     watcher.Changed += OnChanged;
                     watcher.Renamed += OnRenamed;
@@ -251,9 +248,9 @@ namespace MileNor.SyncEngin
                             BlockedAction.Add("localcreate:" + e.FullPath);
                             if (!(SyncOperations.SyncOperationList.Any(x => x.OperationTitle.Trim() == e.FullPath.Trim() && x.FileSyncType == DAVSyncConstant.FileSyncType.CloudCreateFolder)))
                             {
-                                DAVCloudCreateFolderEngin svd = new DAVCloudCreateFolderEngin(e.FullPath);
-                                SyncOperations.SyncOperationList.Add(svd);
-                                svd.StartOperation();
+                                DAVCloudCreateFolderEngin operation = new DAVCloudCreateFolderEngin(e.FullPath);
+                                SyncOperations.SyncOperationList.Add(operation);
+                                operation.StartOperation();
                             }
                         }
                         else
@@ -302,9 +299,9 @@ namespace MileNor.SyncEngin
                             // An upload already listed for the same path is not started twice.
                             if (!(SyncOperations.SyncOperationList.Any(x => x.OperationTitle.Trim() == e.FullPath.Trim() && x.FileSyncType == DAVSyncConstant.FileSyncType.Upload)))
                             {
-                                DAVCloudUploadEngin svd = new DAVCloudUploadEngin(new DAVLocalResourceModel(e.FullPath));
-                                SyncOperations.SyncOperationList.Add(svd);
-                                svd.StartOperation();
+                                DAVCloudUploadEngin operation = new DAVCloudUploadEngin(new DAVLocalResourceModel(e.FullPath));
+                                SyncOperations.SyncOperationList.Add(operation);
+                                operation.StartOperation();
                             }
                         }
                         else
@@ -401,9 +398,9 @@ namespace MileNor.SyncEngin
 
                             }
                             {
-                                DAVCloudUploadEngin svd = new DAVCloudUploadEngin(new DAVLocalResourceModel(e.FullPath));
-                                SyncOperations.SyncOperationList.Add(svd);
-                                svd.StartOperation();
+                                DAVCloudUploadEngin operation = new DAVCloudUploadEngin(new DAVLocalResourceModel(e.FullPath));
+                                SyncOperations.SyncOperationList.Add(operation);
+                                operation.StartOperation();
                             }
                         }
                         else
@@ -468,9 +465,9 @@ namespace MileNor.SyncEngin
                                     {
                                         try
                                         {
-                                            DAVCloudRenameEngin svd = new DAVCloudRenameEngin(DeletedItem, InsertedItem);
-                                            SyncOperations.SyncOperationList.Add(svd);
-                                            svd.StartOperation();
+                                            DAVCloudRenameEngin operation = new DAVCloudRenameEngin(DeletedItem, InsertedItem);
+                                            SyncOperations.SyncOperationList.Add(operation);
+                                            operation.StartOperation();
                                         }
                                         catch (Exception)
                                         {
@@ -534,9 +531,9 @@ namespace MileNor.SyncEngin
                                     {
                                         try
                                         {
-                                            DAVCloudRenameEngin svd = new DAVCloudRenameEngin(DeletedItem, InsertedItem);
-                                            SyncOperations.SyncOperationList.Add(svd);
-                                            svd.StartOperation();
+                                            DAVCloudRenameEngin operation = new DAVCloudRenameEngin(DeletedItem, InsertedItem);
+                                            SyncOperations.SyncOperationList.Add(operation);
+                                            operation.StartOperation();
                                         }
                                         catch (Exception)
                                         {
@@ -645,9 +642,9 @@ namespace MileNor.SyncEngin
                                     {
                                         try
                                         {
-                                            DAVCloudDeleteEngin svd = new DAVCloudDeleteEngin(e.FullPath);
-                                            SyncOperations.SyncOperationList.Add(svd);
-                                            svd.StartOperation();
+                                            DAVCloudDeleteEngin operation = new DAVCloudDeleteEngin(e.FullPath);
+                                            SyncOperations.SyncOperationList.Add(operation);
+                                            operation.StartOperation();
                                             // Clearing sh makes the outer catch throw
                                             // NullReferenceException if anything after this point
                                             // fails. That exception is then only logged.
@@ -697,9 +694,9 @@ namespace MileNor.SyncEngin
                                 {
                                     try
                                     {
-                                        DAVCloudDeleteEngin svd = new DAVCloudDeleteEngin(e.FullPath);
-                                        SyncOperations.SyncOperationList.Add(svd);
-                                        svd.StartOperation();
+                                        DAVCloudDeleteEngin operation = new DAVCloudDeleteEngin(e.FullPath);
+                                        SyncOperations.SyncOperationList.Add(operation);
+                                        operation.StartOperation();
                                         sh = null;
                                     }
                                     catch (Exception)
